@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace RalteRo.CardReader
+{
+    /// <summary>
+    /// The indexer takes the track number 1 to 3.
+    /// </summary>
+    public interface IReadState
+    {
+        bool Succes { get; }
+
+        IEnumerable<ITrackReading> Readings { get; }
+        ITrackReading this[int track] { get; }
+    }
+}

@@ -1,0 +1,23 @@
+#region Using Directives
+
+using System;
+
+#endregion
+
+namespace RalteRo.Util {
+    public class EnumParse {
+        public static T Parse<T>(string s, bool honorCase = false) where T : struct
+        {
+            T res;
+            // Enum.TryParse here matches names case-sensitively and also accepts numeric strings.
+            if (Enum.TryParse(s, out res)) return res;
+            throw new ArgumentException(string.Format("Value {0} is not in enum {1}", s, typeof(T)), "s");
+        }
+        public static T? TryParse<T>(string s, bool honorCase = false) where T : struct
+        {
+            T res;
+            if (Enum.TryParse(s, out res)) return res;
+            return null;
+        }
+    }
+}
