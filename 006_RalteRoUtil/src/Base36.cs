@@ -29,7 +29,7 @@ namespace RalteRo.Util {
             // Digits are read from the right, so position 0 is the units digit: "1Z" gives 35 +
             // 1*36 = 71.
             foreach (char c in input.ToLower().Reverse()) {                 
-                reversed += CharList.IndexOf(c) * (long)Math.Pow(36, pos);
+                reversed += CharList.IndexOf(c) * (long)System.Math.Pow(36, pos);
                 pos++;
             }
             return reversed;

@@ -41,7 +41,7 @@ namespace RalteRo.Util
             return TimeFrame.CenteredAt(
                 timeFrame.StartAt + new TimeSpan(span.Ticks / 2),
                 new TimeSpan
-                    ((long)Math.Ceiling(span.Ticks * factor))
+                    ((long)System.Math.Ceiling(span.Ticks * factor))
             );
         }
 

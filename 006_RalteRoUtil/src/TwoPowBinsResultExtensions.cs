@@ -101,7 +101,7 @@ namespace RalteRo.Util
                 // by zero.
                 if(System.Math.Abs(binSize) <= double.Epsilon)
                     binSize = double.Epsilon;
-                if(usedSemantics == TwoPowBinSemantics.Standard)
+                if(usedSemantics == TwoPowBinSemantics.MinInclusiveMaxExclusive)
                     index = v => (long) System.Math.Floor(v / binSize);
                 else if(usedSemantics == TwoPowBinSemantics.Qualavel)
                     index = v =>

@@ -42,7 +42,7 @@ namespace RalteRo.Util
         /// For example, exponent 3, Offset 2 and index 1 give width 8, min 24, max 32 and centre
         /// 28.
         /// </summary>
-        public double BinWidth => Math.Pow(2, _result.BinSize2Exp);
+        public double BinWidth => System.Math.Pow(2, _result.BinSize2Exp);
         public double BinMin => (_result.Offset + _index) * BinWidth;
         public double BinMax => (_result.Offset + _index + 1) * BinWidth;
         public double BinCenter => (_result.Offset + _index) * BinWidth + BinWidth / 2;

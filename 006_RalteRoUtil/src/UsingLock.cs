@@ -36,14 +36,14 @@ public class UsingLock : IDisposable
         // bounds the wait, and a negative one tries once.
         if (timeOut != default)
         {
-            if (!Monitor.TryEnter(o, timeOut > TimeSpan.Zero ? timeOut : TimeSpan.Zero))
+            if (!System.Threading.Monitor.TryEnter(o, timeOut > TimeSpan.Zero ? timeOut : TimeSpan.Zero))
             {
                 throw new TimeoutException();
             }
         }
         else
         {
-            Monitor.Enter(o);
+            System.Threading.Monitor.Enter(o);
         }
 
         _acquiredLockTime = DateTime.UtcNow;
@@ -65,7 +65,7 @@ public class UsingLock : IDisposable
         _releaseLockTime = DateTime.UtcNow;
         if (_holdingLock != null)
         {
-            Monitor.Exit(_holdingLock);
+            System.Threading.Monitor.Exit(_holdingLock);
         }
         // Clearing the field makes a repeated Dispose skip the exit, though the release time is
         // overwritten again.

@@ -37,10 +37,10 @@ namespace RalteRo.Util
             try
             {
                 if(timeOut.HasValue)
-                    acquired = Monitor.TryEnter(objectToLock, timeOut.Value);
+                    acquired = System.Threading.Monitor.TryEnter(objectToLock, timeOut.Value);
                 else
                 {
-                    Monitor.Enter(objectToLock);
+                    System.Threading.Monitor.Enter(objectToLock);
                     acquired = true;
                 }
             }
@@ -110,7 +110,7 @@ namespace RalteRo.Util
                 var released = false;
                 try
                 {
-                    Monitor.Exit(_holdingLockOn);
+                    System.Threading.Monitor.Exit(_holdingLockOn);
                     released = true;
                 }
                 finally

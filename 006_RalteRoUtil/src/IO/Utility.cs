@@ -264,7 +264,7 @@ namespace RalteRo.Util.IO
             {
                 // A non-array list is first copied into a new array covering just the requested
                 // range, so offset and count are reset to that array.
-                dataA = data.ToArray(offset: offset, count: count);
+                dataA = data.ToArray(offset: offset, length: count);
                 offset = 0;
                 count = dataA.Length;
             }
@@ -282,7 +282,7 @@ namespace RalteRo.Util.IO
             var dataA = data as byte[];
             if (dataA == null)
             {
-                dataA = data.ToArray(offset: offset, count: count);
+                dataA = data.ToArray(offset: offset, length: count);
                 offset = 0;
                 count = dataA.Length;
             }
@@ -440,7 +440,7 @@ namespace RalteRo.Util.IO
             // can be skipped.
             if (ReadBytes(checked((int)Position) / TypeLength, 1, data, 0) <= 0) return 0;
             var n = (int)(Position % TypeLength); // index into data
-            var l = Math.Min(count, data.Length - n); // compute length
+            var l = System.Math.Min(count, data.Length - n); // compute length
             // Copies at most up to the end of this one element, so a single call never crosses an
             // element boundary.
             var m = data.CopyTo(buffer, offset, n, l);
@@ -461,7 +461,7 @@ namespace RalteRo.Util.IO
             // n is the byte offset within the current element, and l is the number of bytes that
             // fit before the element's end.
             var n = checked((int)(Position % TypeLength));
-            var l = Math.Min(count, TypeLength - n);
+            var l = System.Math.Min(count, TypeLength - n);
             var data = new byte[TypeLength];
             var i = checked((int)Position) / TypeLength;
             // Read, patch, write back: the element's other bytes must be preserved. No bytes are
@@ -510,5 +510,38 @@ namespace RalteRo.Util.IO
         /// Writes count values starting at buffer[offset] to parent starting at the given index.
         /// </summary>
         protected abstract int WriteValues(int dstIndex, int count, byte[] buffer, int offset);
+    }
+
+    /// <summary>
+    /// A stream over a list of bytes: one byte a list element.
+    /// </summary>
+    public class ByteListStream : ListStream<byte>
+    {
+        private readonly IList<byte> _parent;
+
+        public ByteListStream(IList<byte> parent, FileAccess access) : base(access)
+        {
+            _parent = parent ?? throw new ArgumentNullException(nameof(parent));
+        }
+
+        public override IList<byte> Parent => _parent;
+
+        public override int TypeLength => 1;
+
+        protected override int ReadBytes(int srcIndex, int count, byte[] buffer, int offset)
+        {
+            var n = System.Math.Max(0, System.Math.Min(count, _parent.Count - srcIndex));
+            for (var i = 0; i < n; i++)
+                buffer[offset + i] = _parent[srcIndex + i];
+            return n;
+        }
+
+        protected override int WriteValues(int dstIndex, int count, byte[] buffer, int offset)
+        {
+            if (!CanWrite) throw new NotSupportedException($"Cannot write to {this}");
+            for (var i = 0; i < count; i++)
+                _parent[dstIndex + i] = buffer[offset + i];
+            return count;
+        }
     }
 }

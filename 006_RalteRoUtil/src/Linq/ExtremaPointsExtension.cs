@@ -43,7 +43,7 @@ public static class ExtremaPointsExtension
         {
             var cur = it.Current;
             var diff = cur- lastValue;
-            var diffsgn = Math.Sign(diff);
+            var diffsgn = System.Math.Sign(diff);
             // Repeated values give a zero sign and are skipped, so a plateau is neither emitted
             // nor breaks a trend: 1, 2, 2, 3 counts as one rising run.
             if (diffsgn != 0)
@@ -84,7 +84,7 @@ public static class ExtremaPointsExtension
             // NaN values after the first are skipped without moving the window, so 1, NaN, 2
             // compares 2 against 1.
             if (double.IsNaN(endValue)) continue;
-            var diffsgn = Math.Sign(endValue - lastValue);
+            var diffsgn = System.Math.Sign(endValue - lastValue);
             if (diffsgn != priorDiffSign)
             {
                 // A zero step leaves both the sign and lastValue unchanged, so runs of equal

@@ -80,8 +80,8 @@ namespace RalteRo.Util.Linq
 			// ceil((Length - srcOffset) / srcStep) items; the "- 1 + srcStep" term rounds that
 			// division up. Example: Length 10, srcOffset 1, srcStep 3 gives (10-1-1+3)/3 = 3,
 			// picking indices 1, 4 and 7. The destination room caps the count.
-			int dstCount = Math.Min((src.Length - srcOffset - 1 + srcStep) / srcStep, dst.Length - dstOffset);
-			int copyCount = count < 0 ? dstCount : Math.Min(count, dstCount);
+			int dstCount = System.Math.Min((src.Length - srcOffset - 1 + srcStep) / srcStep, dst.Length - dstOffset);
+			int copyCount = count < 0 ? dstCount : System.Math.Min(count, dstCount);
 			// An offset past either end makes dstCount zero or negative; that value is returned
 			// unchanged, so callers may see a negative result rather than an exception.
 			if ( copyCount <= 0 ) return copyCount;
@@ -510,7 +510,7 @@ namespace RalteRo.Util.Linq
 			if ( size == 0 ) return 0;
 			array[0, 0] = value;
 			// Offsets below are byte offsets, each item index multiplied by this element size.
-			var elementSize = Linq.Types.MarshalSizeOf(typeof(T));
+			var elementSize = Types.MarshalSizeOf(typeof(T));
 			int i = 1;
 			for ( ; i <= size / 2; i *= 2 )
 			{
@@ -542,7 +542,7 @@ namespace RalteRo.Util.Linq
 			if ( typedList != null ) return typedList.Fill(content, index, count);
 			// Takes the length as the requested count, or all that remain from index, and clamps
 			// it at zero so an index past the end writes nothing.
-			int len = Math.Max(Math.Min((count < 0 ? Int32.MaxValue : count), list.Count - index), 0);
+			int len = System.Math.Max(System.Math.Min((count < 0 ? Int32.MaxValue : count), list.Count - index), 0);
 			if ( len > 0 )
 			{
 				for ( int i = 0; i < len; i++ )
@@ -1287,7 +1287,7 @@ namespace RalteRo.Util.Linq
 			var srcByteIndex = srcOffset * itemSize;
 			// Capped at the rest of the row, but not at the items left in src; BlockCopy throws if
 			// src is too short.
-			var actualCount = count < 0 ? rowSize - dstOffset : Math.Min(count, rowSize - dstOffset);
+			var actualCount = count < 0 ? rowSize - dstOffset : System.Math.Min(count, rowSize - dstOffset);
 
 			Buffer.BlockCopy(src, srcByteIndex
 				, dst, dstByteIndex

@@ -137,5 +137,21 @@ namespace RalteRo.Util.Math
         public static long CountNan(this IEnumerable<double> doubles) => doubles.Count(double.IsNaN);
 
         #endregion
+
+        #region Integers
+
+        /// <summary> Least common multiple of all values; 0 for no values </summary>
+        public static long LeastCommonMultiple(this IEnumerable<long> values)
+            => values.Aggregate(0L, (lcm, x) => lcm == 0 ? Abs(x) : x == 0 ? 0 : lcm / GreatestCommonDivisor(lcm, x) * Abs(x));
+
+        /// <summary> Greatest common divisor by Euclid's algorithm </summary>
+        private static long GreatestCommonDivisor(long a, long b)
+        {
+            while (b != 0)
+                (a, b) = (b, a % b);
+            return Abs(a);
+        }
+
+        #endregion
     }
 }

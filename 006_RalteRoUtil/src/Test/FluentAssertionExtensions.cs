@@ -200,5 +200,18 @@ namespace RalteRo.Util.Test
         {
             new Wrapper<T[,]>(subject).ShouldBeEquivalentTo(new Wrapper<T[,]>(expectation), op => op.UsingArrayValueComparison().For<T>(), because, reasonArgs);
         }
+
+        /// <summary>
+        /// Holds a value as its one member, so that member-based equivalency rules apply to it.
+        /// </summary>
+        public class Wrapper<T>
+        {
+            public Wrapper(T value)
+            {
+                Value = value;
+            }
+
+            public T Value { get; }
+        }
     }
 }
