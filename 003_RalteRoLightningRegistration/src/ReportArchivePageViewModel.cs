@@ -272,7 +272,7 @@ namespace RalteRo.LightningRegistration
             InstallationText = installationText;
             Distance = distance;
             DetectorCrossSection = detectorCrossSection;
-            DetectorShape = detectorShape == DetectorShapes.Circle ? @"Resources/Images/shape_type_circle.png" : @"Resources/Images/shape_type_rect.png";
+            DetectorShape = detectorShape == DetectorShapes.Round ? @"Resources/Images/shape_type_circle.png" : @"Resources/Images/shape_type_rect.png";
             // Coverage values are fractions and show as percentages with one decimal: 0.9731
             // becomes "97.3%", and the pair reads like "97.3%/88.0%".
             DataIntegrity = ((stripeOneIntegrity.SqlFix() == null ? Configuration.Unavailable : (100.0 * stripeOneIntegrity).ToString("F1") + "%") + "/" + (stripeTwoIntegrity.SqlFix() == null ? Configuration.Unavailable : (100.0 * stripeTwoIntegrity).ToString("F1") + "%"));

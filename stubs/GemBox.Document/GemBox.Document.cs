@@ -44,4 +44,8 @@ namespace GemBox.Document.MailMerging
 
 namespace GemBox.Document.Tables
 {
+    // Reporter imports this namespace; a namespace exists in an assembly only through its types.
+    public sealed class Table
+    {
+    }
 }

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace RalteRo.LightningRegistration
+{
+    public partial class UserActionDialogPageView : UserControl
+    {
+        public UserActionDialogPageView()
+        {
+            InitializeComponent();
+        }
+    }
+}
