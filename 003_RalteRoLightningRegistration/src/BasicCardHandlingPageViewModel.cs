@@ -25,8 +25,12 @@ namespace RalteRo.LightningRegistration
             cardAnalyzer.Restart();
         }
 
+        /// <summary>
+        /// Hands the current analysis to the create-report page.
+        /// </summary>
         public void PublishReport()
         {
+            Messenger.Publish(cardAnalyzer.Result);
         }
     }
 }

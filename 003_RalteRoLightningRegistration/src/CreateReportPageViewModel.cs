@@ -1,10 +1,27 @@
+using RalteRo.LightningReader;
+
 namespace RalteRo.LightningRegistration
 {
     public class CreateReportPageViewModel : PageViewModelBase
     {
+        private readonly Reporter reporter = new Reporter();
+
+        public CardAnalysis Analysis { get; private set; }
+
         public CreateReportPageViewModel()
         {
             ViewModelNavigator.Register(NavigationPageId.ReportCreate, this);
+
+            // A published analysis brings this page forward showing it, then the report is made
+            // from it.
+            Messenger.Subscribe<CardAnalysis>(analysis =>
+            {
+                Analysis = analysis;
+                OnPropertyChanged("Analysis");
+                Messenger.Publish(new ViewModelNavigator.Navigation(NavigationPageId.ReportCreate));
+                reporter.Generate(analysis);
+                return true;
+            });
         }
 
         public override void Activate()
