@@ -1,0 +1,19 @@
+using System;
+using RalteRo.Util;
+using Xunit;
+
+namespace RalteRo.Tests.Util
+{
+    public class U53_TypesTests
+    {
+        private enum Small : byte { A }
+
+        [Fact]
+        public void U53_MarshalSizeOf_PrimitivesEnumsAndRefusesReferenceTypes()
+        {
+            Assert.Equal(8, typeof(double).MarshalSizeOf());
+            Assert.Equal(1, typeof(Small).MarshalSizeOf());
+            Assert.Throws<NotSupportedException>(() => typeof(string).MarshalSizeOf());
+        }
+    }
+}
