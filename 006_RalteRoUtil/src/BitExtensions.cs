@@ -396,13 +396,13 @@ namespace RalteRo.Util
         }
 
         /// <summary>
-        /// Stores the low nibble before the high one, so 0x1F becomes 'F','1'. The string overload
-        /// of ToHex writes the high nibble first.
+        /// Stores the high nibble before the low one, so 0x1F becomes '1','F', as the string
+        /// overload of ToHex writes it.
         /// </summary>
         public static void ToHex(this byte b, char[] buffer, int offset = 0)
         {
-            buffer[offset] = ((byte)(b & 0x0F)).ToNibble();
-            buffer[offset + 1] = ((byte)(b >> 4)).ToNibble();
+            buffer[offset] = ((byte)(b >> 4)).ToNibble();
+            buffer[offset + 1] = ((byte)(b & 0x0F)).ToNibble();
         }
 
         /// <summary>

@@ -115,7 +115,7 @@ namespace RalteRo.Util
             DateTime epoch = default)
         {
             //  first, convert to index:
-            var totalInterval = interval.IndexCount(timeFrame);
+            var totalInterval = interval.IndexCount(timeFrame, epoch);
 
             // For example, 10 buckets split in 3 gives 3 per part, so the pieces are 3, 3, 3 and a
             // last piece of 1.

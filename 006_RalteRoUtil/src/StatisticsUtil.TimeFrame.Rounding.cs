@@ -41,7 +41,7 @@ namespace RalteRo.Util
             return TimeFrame.CenteredAt(
                 timeFrame.StartAt + new TimeSpan(span.Ticks / 2),
                 new TimeSpan
-                    ((long)System.Math.Ceiling(span.Ticks * factor))
+                    ((long)System.Math.Ceiling(span.Ticks * factor / 2))
             );
         }
 
@@ -84,10 +84,10 @@ namespace RalteRo.Util
         public static IEnumerable<TimeFrame>
             Split(this TimeFrame frame, Interval resolution, bool backward = false, DateTime startAt = default)
         {
-            // The first cut is aligned to the resolution grid via Truncate. Every piece is
+            // The first cut is aligned to the resolution grid via Truncate (backward: Ceil of EndAt). Every piece is
             // intersected with the frame, so the first and last pieces may be shorter than the
             // resolution.
-            var here = resolution.Truncate(frame.StartAt, startAt);
+            var here = backward ? resolution.Ceil(frame.EndAt, startAt) : resolution.Truncate(frame.StartAt, startAt);
             while (backward ? here > frame.StartAt : here < frame.EndAt)
             {
                 var from = here;
@@ -159,7 +159,7 @@ namespace RalteRo.Util
                 }
                 else if (x.StartAt <= frame.EndAt && x.EndAt >= frame.StartAt)
                 {
-                    frame = new TimeFrame(frame.StartAt, x.EndAt);
+                    frame = frame.Union(x);
                 }
                 else
                 {

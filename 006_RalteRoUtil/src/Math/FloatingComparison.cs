@@ -23,9 +23,9 @@ namespace RalteRo.Util.Math
 
             // Near zero a relative difference is meaningless, so this branch compares the absolute
             // difference instead.
-            if (a == 0.0 || b == 0.0 || diff < float.MinValue)
+            if (a == 0.0 || b == 0.0 || diff < float.Epsilon)
             {
-                return diff < epsilon * float.MinValue;
+                return diff < epsilon * float.Epsilon;
             }
             else
             {
@@ -47,9 +47,9 @@ namespace RalteRo.Util.Math
             var bAbs = System.Math.Abs(b);
             var diff = System.Math.Abs(a - b);
 
-            if (a == 0.0 || b == 0.0 || diff < double.MinValue)
+            if (a == 0.0 || b == 0.0 || diff < double.Epsilon)
             {
-                return diff < epsilon * double.MinValue;
+                return diff < epsilon * double.Epsilon;
             }
             else
             {

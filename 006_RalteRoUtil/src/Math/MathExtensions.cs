@@ -54,7 +54,7 @@ namespace RalteRo.Util.Math
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static double NanInfWeightedVar<TSource>(this IEnumerable<TSource> source, Func<TSource, double> mean, Func<TSource, double> var, Func<TSource, double> weight)
         {
-            var de = source.Select(mean).NanInfAvg();
+            var de = source.NanInfKnuthAgg(mean, weight).Mean();
             var wasInvalid = false;
             return source.Aggregate(new NanInfWeightedVar(de), (agg, next) =>
             {
