@@ -17,6 +17,6 @@ namespace RalteRo.Util
         /// Null hashes to 0. Identical references always return the same hash.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public int GetHashCode(T obj) => obj?.GetHashCode() ?? 0;
+        public int GetHashCode(T obj) => RuntimeHelpers.GetHashCode(obj);
     }
 }

@@ -52,7 +52,8 @@ namespace RalteRo.Util.Linq {
             // result is enumerated, and the same marked set carries over between start nodes. A
             // start node already emitted inside an earlier start node's subtree is skipped, so
             // each node appears at most once.
-            return startFrom.SelectMany(n => marked.Contains(n) ? Enumerable.Empty<TNode>() : Visit(n, outEdges, marked, tempMarked));
+            // Visit gives finishing order; reversed, every node comes before its targets.
+            return startFrom.SelectMany(n => marked.Contains(n) ? Enumerable.Empty<TNode>() : Visit(n, outEdges, marked, tempMarked)).Reverse();
         }
 
         /// <summary>
@@ -86,10 +87,9 @@ namespace RalteRo.Util.Linq {
 
             marked.Add(n);
             tempMarked.Remove(n);
-            // The node goes in front of its descendants, giving a preorder-shaped output. For a→b,
-            // a→c, b→c: visiting b yields [b, c], then c is already marked, so the result is [a,
-            // b, c].
-            return children.Prefix(n);
+            // The node follows its descendants (finishing order). For a→b, a→c, c→b: visiting b
+            // yields [b], then c yields [c], so the result is [b, c, a].
+            return children.Postfix(n);
         }
     }
 }

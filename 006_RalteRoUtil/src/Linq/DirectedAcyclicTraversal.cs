@@ -74,7 +74,7 @@ namespace RalteRo.Util.Linq
             {
                 // ToList forces the filter before the marking below; if it ran lazily, seen would
                 // hide the nodes being emitted.
-                var list = nodes.Where(x=> !seen.Contains(x)).ToList();
+                var list = nodes.Where(x=> !seen.Contains(x)).Distinct(comparer).ToList();
                 if (!list.Any()) return Enumerable.Empty<TSource>();
 
                 // Marking before recursing keeps shared descendants from being emitted twice and
@@ -127,7 +127,7 @@ namespace RalteRo.Util.Linq
         {
             FixedPointFunction<IEnumerable<TSource>, IEnumerable<TSource>> f = recurse => nodes =>
             {
-                var list = nodes.Where(x => !seen.Contains(x)).ToList();
+                var list = nodes.Where(x => !seen.Contains(x)).Distinct(comparer).ToList();
                 if (!list.Any()) return Enumerable.Empty<TSource>();
 
                 seen.AddAll(list);
