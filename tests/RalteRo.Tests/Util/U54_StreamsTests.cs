@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using RalteRo.Util.IO;
+using Xunit;
+
+namespace RalteRo.Tests.Util
+{
+    public class U54_StreamsTests
+    {
+        static readonly byte[] Data = Enumerable.Range(1, 10).Select(i => (byte)i).ToArray();
+
+        class NoSeek : ProxyStream
+        {
+            public NoSeek(Stream s) : base(s) { }
+            public override bool CanSeek => false;
+        }
+
+        [Fact]
+        public void U54_ProxyStream_PassesThroughAndClosesParentOnlyWhenOwned()
+        {
+            var parent = new MemoryStream();
+            using (var proxy = new ProxyStream(parent, owned: false))
+            {
+                proxy.Write(Data, 0, 4);
+                proxy.Position = 1;
+                Assert.Equal(2, proxy.ReadByte());
+                Assert.Equal(4, proxy.Length);
+            }
+            Assert.Equal(Data.Take(4), parent.ToArray());
+            Assert.True(parent.CanRead);
+            new ProxyStream(parent).Dispose();
+            Assert.False(parent.CanRead);
+            Assert.Throws<ArgumentNullException>(() => new ProxyStream(null));
+        }
+
+        [Fact]
+        public async Task U54_CopyTo_ReadsIntoBufferUntilCountOrEnd()
+        {
+            var buffer = new byte[12];
+            Assert.Equal(3, new NoSeek(new MemoryStream(Data)).CopyTo(buffer, offset: 2, count: 3));
+            Assert.Equal(new byte[] { 0, 0, 1, 2, 3, 0 }, buffer.Take(6));
+            Assert.Equal(10, new MemoryStream(Data).CopyTo(buffer, offset: 1));
+            Assert.Equal(10, await new MemoryStream(Data).CopyAsyncTo(buffer, offset: 2));
+            Assert.Equal(Data, buffer.Skip(2));
+            Assert.Equal(4, await new MemoryStream(Data).CopyAsyncTo(count: 4));
+            Assert.Equal(10, new MemoryStream(Data).CopyTo(count: 20));
+            Assert.Throws<ArgumentNullException>(() => new MemoryStream(Data).CopyTo());
+        }
+
+        [Fact]
+        public void U54_ReadInParts_ChunksAndClosesAnOwnedStream()
+        {
+            var s = new MemoryStream(Data);
+            var parts = s.ReadInParts(bufferSize: 4).Select(p => p.ToArray()).ToList();
+            Assert.Equal(new[] { 4, 4, 2 }, parts.Select(p => p.Length));
+            Assert.Equal(Data, parts.SelectMany(p => p));
+            Assert.False(s.CanRead);
+            var kept = new MemoryStream(Data);
+            Assert.Single(kept.ReadInParts(ownStream: false));
+            Assert.True(kept.CanRead);
+        }
+
+        [Fact]
+        public void U54_ToArrayAndToMemoryStream_CopyTheRestOfTheStream()
+        {
+            var seekable = new ProxyStream(new MemoryStream(Data)) { Position = 6 };
+            Assert.Equal(Data.Skip(6), seekable.ToArray());
+            var unseekable = new NoSeek(new MemoryStream(Data));
+            var copy = unseekable.ToMemoryStream(closeAfterReading: true);
+            Assert.Equal(0, copy.Position);
+            Assert.Equal(Data, copy.ToArray());
+            Assert.Equal(Data.Take(3), new ProxyStream(new MemoryStream(Data)).ToMemoryStream(count: 3).ToArray());
+            Assert.Throws<ObjectDisposedException>(() => ((NoSeek)unseekable).Parent.ReadByte());
+        }
+    }
+}
