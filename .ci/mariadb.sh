@@ -13,4 +13,6 @@ CREATE USER IF NOT EXISTS 'ralte'@'127.0.0.1' IDENTIFIED BY 'ralte';
 GRANT ALL PRIVILEGES ON ralte_test.* TO 'ralte'@'localhost';
 GRANT ALL PRIVILEGES ON ralte_test.* TO 'ralte'@'127.0.0.1';
 FLUSH PRIVILEGES;
+-- MySql.Data (Util's MySqlSequence) reads SHOW COLLATION and fails on the NULL ids of MariaDB 10.10+.
+SET GLOBAL old_mode = CONCAT_WS(',', NULLIF(@@global.old_mode, ''), 'NO_NULL_COLLATION_IDS');
 SQL

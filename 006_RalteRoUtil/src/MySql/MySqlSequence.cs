@@ -127,8 +127,15 @@ namespace RalteRo.Util.MySql
                 if (next < _reservation)
                     return next;
 
-                // retrieve sequence with available value
-                await _reserveAfter(next, cancellationToken);
+                // retrieve sequence with available value; when another client moved the row
+                // first, restart from the reservation it stored
+                while (!await _reserveAfter(next, cancellationToken))
+                {
+                    var r = await _nextInitialize(cancellationToken);
+                    _next = r.Next;
+                    _reservation = r.Reserved;
+                    next = _validateNext(Interlocked.Increment(ref _next));
+                }
                 return next;
             }
         }
@@ -198,7 +205,7 @@ namespace RalteRo.Util.MySql
             await Task.Delay(TimeSpan.FromSeconds(.1), cancellationToken);
         }
 
-        async Task _reserveAfter(long current, CancellationToken cancellationToken)
+        async Task<bool> _reserveAfter(long current, CancellationToken cancellationToken)
         {
             long reserveTo = _validateNext(current + ReserveInterval);
             var r0 = await _retryInTransactionAsync(_cmd, ct => _cmdFactory((conn, _) =>
@@ -219,10 +226,10 @@ namespace RalteRo.Util.MySql
             }, IsolationLevel.Serializable, cancellationToken);
 
             _cmd = r0.Command;
-            // When zero rows are affected, _reservation stays unchanged, so the next call tries to
-            // reserve again.
+            // When zero rows are affected, another client moved the row and nothing was reserved.
             if (r0.Value > 0)
                 _reservation = reserveTo;
+            return r0.Value > 0;
         }
 
         /// <summary>
