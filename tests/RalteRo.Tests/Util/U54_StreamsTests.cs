@@ -47,6 +47,10 @@ namespace RalteRo.Tests.Util
             Assert.Equal(4, await new MemoryStream(Data).CopyAsyncTo(count: 4));
             Assert.Equal(10, new MemoryStream(Data).CopyTo(count: 20));
             Assert.Throws<ArgumentNullException>(() => new MemoryStream(Data).CopyTo());
+            var written = new MemoryStream();
+            Assert.Equal(2, Data.ToList().CopyTo(written, offset: 1, count: 2));
+            Assert.Equal(3, Data.CopyTo(written, offset: 7, count: 3));
+            Assert.Equal(new byte[] { 2, 3, 8, 9, 10 }, written.ToArray());
         }
 
         [Fact]
