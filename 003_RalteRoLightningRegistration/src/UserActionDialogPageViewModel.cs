@@ -46,6 +46,7 @@ namespace RalteRo.LightningRegistration
                 {
                     foreach (var t in bt)
                         ButtonTexts.Add(t);
+                    ResultEnums.Clear();
                     foreach (var t in d.ResultEnums)
                         ResultEnums.Add(t);
                     ViewModelNavigator.NavigateSelf(this);
@@ -83,8 +84,8 @@ namespace RalteRo.LightningRegistration
                 b.Content = txt;
                 i++;
             }
-            // Only the texts are cleared; ResultEnums keeps growing, so button index j matches
-            // only the entries added by the first dialog.
+            // Only the texts are cleared; ResultEnums stays for the buttons' commands until the
+            // next dialog replaces it.
             ButtonTexts.Clear();
         }
 
