@@ -5,6 +5,7 @@ using Xunit;
 
 namespace RalteRo.Tests.Program
 {
+    [Collection("Messenger")]
     public class P8_MessengerTests
     {
         interface IMark { }
