@@ -14,6 +14,10 @@ namespace RalteRo.CardReader
         Track1 = 2,
         Track2 = 4,
         Track3 = 8,
+        Track1And2 = Track1|Track2,
+        Track2And3 = Track2|Track3,
+        Track1And3 = Track1|Track3,
+        Multi = Track1|Track2|Track3,
         All = Track1|Track2|Track3
     }
 

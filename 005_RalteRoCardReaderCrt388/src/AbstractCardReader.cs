@@ -1,4 +1,4 @@
-using RalteRo.CardReader.Crt388.API.Features;
+using RalteRo.CardReader;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

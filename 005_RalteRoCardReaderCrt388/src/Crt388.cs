@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-using RalteRo.CardReader.Abstractions;
+using RalteRo.CardReader;
 
 namespace RalteRo.CardReader.Crt388
 {

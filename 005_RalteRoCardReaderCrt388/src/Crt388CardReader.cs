@@ -4,7 +4,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using RalteRo.CardReader.Magnetic;
+using RalteRo.CardReader;
 
 namespace RalteRo.CardReader.Crt388
 {

@@ -1,4 +1,4 @@
-using RalteRo.CardReader.Magnetic;
+using RalteRo.CardReader;
 using System.Collections.Generic;
 using System.Linq;
 

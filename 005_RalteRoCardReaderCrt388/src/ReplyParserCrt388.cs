@@ -1,4 +1,4 @@
-using RalteRo.CardReader.Magnetic;
+using RalteRo.CardReader;
 using RalteRo.Util;
 using RalteRo.Util.Collections.Generic;
 using System.Collections.Generic;
@@ -49,7 +49,7 @@ namespace RalteRo.CardReader.Crt388
                 yield return trackReading;
                 // Each track's block is cut off before the next track is parsed, so the track
                 // blocks must come in order.
-                buffer = buffer.Range(startIndex: used, count: buffer.Count() - used); // Remove first used buffer
+                buffer = buffer.Range(offset: used, count: buffer.Count() - used); // Remove first used buffer
             }
         }
 
@@ -90,7 +90,7 @@ namespace RalteRo.CardReader.Crt388
                             {
                             }
                             int end = bi;
-                            IList<byte> data = buffer.Range(startIndex: start, count: end - start);
+                            IList<byte> data = buffer.Range(offset: start, count: end - start);
                             if (mode == TrackMode.Binary)
                             {
                                 // Binary data comes as ASCII hex digits; two digits make one

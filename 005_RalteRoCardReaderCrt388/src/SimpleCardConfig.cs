@@ -3,7 +3,7 @@ namespace RalteRo.CardReader.Crt388
     public class SimpleCardConfig : ICardConfig
     {
         public static SimpleCardConfig Default = new SimpleCardConfig();
-        public static InconsistencyValidation DefaultInconsistencyValidation = InconsistencyValidation.AllValid;
+        public static InconsistencyValidation DefaultInconsistencyValidation = InconsistencyValidation.Ok;
         public InconsistencyValidation InconsistencyValidation { get; set; }
 
         public SimpleCardConfig(InconsistencyValidation? inconsistencyValidation = null)

@@ -1,4 +1,4 @@
-using RalteRo.CardReader.Magnetic;
+using RalteRo.CardReader;
 
 namespace RalteRo.CardReader.Crt388
 {
