@@ -70,9 +70,9 @@ namespace RalteRo.CardReader
                 {
                     await InnerDriveReadings(getCardReader, updateCardIdDecision, cancellationToken).ConfigureAwait(false);
                 }
-                catch (TaskCanceledException ex)
+                catch (OperationCanceledException ex)
                 {
-                    // A TaskCanceledException without a cancelled token (for example a reader
+                    // A cancellation without a cancelled token (for example a reader
                     // timeout) counts as an ordinary reading error and is retried.
                     if (cancellationToken.IsCancellationRequested) throw;
                     else OnException(ex, CardAnalysis);

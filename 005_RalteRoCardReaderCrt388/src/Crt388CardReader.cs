@@ -44,7 +44,7 @@ namespace RalteRo.CardReader.Crt388
         public const byte _MagReadStatusCannotRead = (byte) 'O';
         #endregion
 
-        public Crt388CardReader(IDriver driver, TimeSpan timeout, TimeSpan margin = default(TimeSpan), bool owned = true, bool disableAck = false, ICrt crt = null) : base(driver, crt ?? Crt388.Default, timeout, margin, owned)
+        public Crt388CardReader(IDriver driver, TimeSpan timeout, TimeSpan margin = default(TimeSpan), bool owned = true, bool disableAck = false, ICrt crt = null) : base(driver, crt ?? (disableAck ? new Crt388(true) : Crt388.Default), timeout, margin, owned)
         {
             // The base constructor receives the driver as well; it is also stored here because
             // this class overrides the Driver property.
