@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using RalteRo.CardReader;
+using RalteRo.CardReader.Crt388;
+using Xunit;
+using Device = Crt388Device.Crt388Device;
+
+namespace RalteRo.Tests.CardReader
+{
+    public class D2_Crt388CommandsTests
+    {
+        private readonly Device _device = new Device { ReadTimeout = TimeSpan.FromMilliseconds(200) };
+        private Crt388CardReader Reader() => new Crt388CardReader(_device, TimeSpan.FromSeconds(1));
+
+        [Fact]
+        public async Task D2_ReadTracks_OfAnInsertedCard()
+        {
+            var reader = Reader();
+            await reader.Initialize(default);
+            Assert.True(_device.Initialized);
+            var track2 = Cards.Track2("<7=123456<7");
+            _device.Insert(null, track2, Cards.Bytes(40));
+
+            var state = await reader.ReadTracks(TrackMode.Binary, TrackSelection.All);
+            Assert.True(state.Succes);
+            Assert.Equal(new[] { 1, 2, 3 }, state.Readings.Select(r => r.Track));
+            Assert.Null(state[1].Payload);
+            Assert.Equal(track2, state[2].Payload);
+            Assert.Equal(Cards.Bytes(40), state[3].Payload);
+            Assert.Equal(123456, state.Parse().CardId);
+
+            state = await reader.ReadTracks(TrackMode.Default, TrackSelection.Track3);
+            Assert.Null(state[2].Payload);
+            Assert.Equal(Cards.Bytes(40), state[3].Payload);
+            await Assert.ThrowsAsync<NotSupportedException>(() => reader.ReadTracks(TrackMode.Ascii, TrackSelection.All));
+        }
+
+        [Fact]
+        public async Task D2_EjectCard_YesNoCardAndNegative()
+        {
+            var reader = Reader();
+            _device.Insert(Cards.Bytes(4), null, null);
+            Assert.True(await reader.EjectCard());
+            Assert.False(_device.CardIn);
+            Assert.True(await reader.Reload(default));
+            Assert.False((await reader.ReadTracks(TrackMode.Binary, TrackSelection.All)).Succes);
+            _device.Fault = "10";
+            Assert.False(await reader.EjectCard());
+        }
+
+        [Fact]
+        public async Task D2_ReaderPresentAndRefusedInitialize()
+        {
+            var reader = Reader();
+            Assert.True(await reader.ReaderPresent(default));
+            _device.Fault = "10";
+            Assert.False(await reader.ReaderPresent(default));
+            await Assert.ThrowsAsync<InvalidDataException>(() => reader.Initialize(default));
+        }
+    }
+}
