@@ -155,9 +155,8 @@ namespace RalteRo.CardReader
         public virtual async Task<int> DoReadings(ICardReader cr, Func<ICardReadInfo, ICardAnalysis, Task<CardIdUpdateDecision>> updateCardIdDecision, CancellationToken cancellationToken)
         {
             #region Failsave 
-            // Local limit; the MaxTries property is not used here. The do-while with tries++ <
-            // maxTries makes up to 11 read attempts (tries 0..10).
-            var maxTries = 10;
+            // The do-while with tries++ < maxTries makes up to MaxTries + 1 read attempts.
+            var maxTries = MaxTries;
             var tries = 0;
             
             #endregion

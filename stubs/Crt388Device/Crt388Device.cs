@@ -30,6 +30,8 @@ namespace Crt388Device
         public string Fault;
         /// <summary>How long a read waits for the reader to send something, like a serial port's read timeout.</summary>
         public TimeSpan ReadTimeout = TimeSpan.FromSeconds(1);
+        /// <summary>With Ack off (a host with Crt388.DisableAck) the reply goes out at once, with no ACK and no ENQ.</summary>
+        public bool Ack = true;
         public bool Initialized { get; private set; }
         public bool CardIn { get { lock (_lock) return _card != null; } }
 
@@ -74,7 +76,7 @@ namespace Crt388Device
 
         /// <summary>
         /// Collects a frame STX, length (high, low), CM, PM, data, ETX, bcc and answers ACK (NAK for a
-        /// bad ETX or bcc); the reply frame goes out on the ENQ that follows.
+        /// bad ETX or bcc); the reply frame goes out on the ENQ that follows (at once with Ack off).
         /// </summary>
         private void Take(byte b)
         {
@@ -101,13 +103,14 @@ namespace Crt388Device
                 return;
             }
 
-            Send(new[] { ACK });
+            if (Ack) Send(new[] { ACK });
             var body = Answer(frame[3], frame[4], frame.Skip(5).Take(len - 2).ToList()).ToList();
             var reply = new List<byte> { STX, (byte)(body.Count >> 8), (byte)(body.Count & 0xff) };
             reply.AddRange(body);
             reply.Add(ETX);
             reply.Add(Bcc.CalculateBcc(reply));
             _reply = reply.ToArray();
+            if (!Ack) Take(ENQ);
         }
 
         /// <summary>Reply body: 'P' (positive) or 'N', CM, PM, then status and data bytes.</summary>

@@ -32,8 +32,8 @@ namespace RalteRo.Tests.CardReader
             public void Dispose() { }
         }
 
-        private static CardReaderDriver Driver() =>
-            new CardReaderDriver(new TestAnalysis()) { DelayBetweenReadings = TimeSpan.FromMilliseconds(1) };
+        private static CardReaderDriver Driver(int? maxTries = null) =>
+            new CardReaderDriver(new TestAnalysis(), maxTries: maxTries) { DelayBetweenReadings = TimeSpan.FromMilliseconds(1) };
 
         [Fact]
         public async Task C3_DoReadings_SameIdAddsEachReading()
@@ -90,8 +90,8 @@ namespace RalteRo.Tests.CardReader
         public async Task C3_DoReadings_NoSuccessfulReadReturnsZero()
         {
             var reader = new QueueReader();
-            Assert.Equal(0, await Driver().DoReadings(reader, null, CancellationToken.None));
-            Assert.Equal(11, reader.Reads);
+            Assert.Equal(0, await Driver(2).DoReadings(reader, null, CancellationToken.None));
+            Assert.Equal(3, reader.Reads);
         }
 
         [Fact]

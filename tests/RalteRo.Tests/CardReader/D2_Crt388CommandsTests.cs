@@ -55,6 +55,8 @@ namespace RalteRo.Tests.CardReader
         {
             var reader = Reader();
             Assert.True(await reader.ReaderPresent(default));
+            var noAck = new Device { Ack = false, ReadTimeout = TimeSpan.FromMilliseconds(200) };
+            Assert.True(await new Crt388CardReader(noAck, TimeSpan.FromSeconds(1), disableAck: true).ReaderPresent(default));
             _device.Fault = "10";
             Assert.False(await reader.ReaderPresent(default));
             await Assert.ThrowsAsync<InvalidDataException>(() => reader.Initialize(default));
