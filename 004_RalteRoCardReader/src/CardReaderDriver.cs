@@ -70,9 +70,9 @@ namespace RalteRo.CardReader
                 {
                     await InnerDriveReadings(getCardReader, updateCardIdDecision, cancellationToken).ConfigureAwait(false);
                 }
-                catch (TaskCanceledException ex)
+                catch (OperationCanceledException ex)
                 {
-                    // A TaskCanceledException without a cancelled token (for example a reader
+                    // A cancellation without a cancelled token (for example a reader
                     // timeout) counts as an ordinary reading error and is retried.
                     if (cancellationToken.IsCancellationRequested) throw;
                     else OnException(ex, CardAnalysis);
@@ -155,9 +155,8 @@ namespace RalteRo.CardReader
         public virtual async Task<int> DoReadings(ICardReader cr, Func<ICardReadInfo, ICardAnalysis, Task<CardIdUpdateDecision>> updateCardIdDecision, CancellationToken cancellationToken)
         {
             #region Failsave 
-            // Local limit; the MaxTries property is not used here. The do-while with tries++ <
-            // maxTries makes up to 11 read attempts (tries 0..10).
-            var maxTries = 10;
+            // The do-while with tries++ < maxTries makes up to MaxTries + 1 read attempts.
+            var maxTries = MaxTries;
             var tries = 0;
             
             #endregion
