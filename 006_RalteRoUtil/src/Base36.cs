@@ -12,11 +12,10 @@ namespace RalteRo.Util {
                 throw new ArgumentOutOfRangeException("input", input, "input cannot be negative");
             char[] clistarr = CharList.ToCharArray();
             var result = new Stack<char>();
-            // Zero never enters the loop, so it encodes as an empty string.
-            while (input != 0) {
+            do {
                 result.Push(clistarr[input % 36]);
                 input /= 36;
-            }
+            } while (input != 0);
             // Stack.ToArray returns the last pushed digit first, so the most significant digit
             // leads: 71 gives "1z" (71 = 1*36 + 35).
             return new string(result.ToArray());

@@ -38,15 +38,12 @@ namespace RalteRo.Util
             if (epoch == default)
                 epoch = Interval.DefaultEpoch(t.Kind);
 
-            // int64 division rounding down to nearest integer via truncation (we can rely on this):
-            // e.g. 0.5 -> 0; -0.5 -> 0
+            // Rounds down to the bucket's start, also before the epoch: with Count 1000, -1500 ms
+            // becomes -2000 ms.
             switch (interval.Unit)
             {
                 case IntervalUnit.Milliseconds:
-                    // Division truncates toward zero, so before the epoch it rounds up, not down.
-                    // For example with Count 1000, -1500 ms becomes -1000 ms.
-                    long newTick = (t.Ticks - epoch.Ticks) / TimeSpan.TicksPerMillisecond / interval.Count *
-                                   interval.Count;
+                    long newTick = interval.Index(t, epoch) * interval.Count;
                     // The bucket index in ms is scaled back to 100 ns ticks.
                     return epoch.AddTicks(newTick * TimeSpan.TicksPerMillisecond); // DateTime ticks are 100 ns
                 default:
@@ -78,8 +75,8 @@ namespace RalteRo.Util
         }
 
         /// <summary>
-        /// With Count 1000, 2500 ms after the epoch is index 2; before the epoch the same
-        /// truncation toward zero applies.
+        /// With Count 1000, 2500 ms after the epoch is index 2; before the epoch the index rounds
+        /// down too, so 1500 ms before it is index -2.
         /// </summary>
         public static long Index(this Interval interval, DateTime t, DateTime epoch = default)
         {
@@ -88,7 +85,9 @@ namespace RalteRo.Util
             switch (interval.Unit)
             {
                 case IntervalUnit.Milliseconds:
-                    return (t - epoch).Ticks / TimeSpan.TicksPerMillisecond / interval.Count;
+                    long ticks = (t - epoch).Ticks, bucket = TimeSpan.TicksPerMillisecond * interval.Count;
+                    // Floor division: C#'s division truncates toward zero.
+                    return ticks / bucket - (ticks % bucket < 0 ? 1 : 0);
                 default:
                     throw new NotSupportedException();
             }

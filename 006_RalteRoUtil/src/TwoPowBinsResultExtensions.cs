@@ -126,12 +126,12 @@ namespace RalteRo.Util
                 }, 
                     (bin, xs) => new {bin, cnt = xs.Sum(count)})
                 .Where(x => x.bin >= 0 && x.bin < binCount);
-            var bins = filtBins.ToFullArray(x => x.bin, x => x.cnt, out _, 0L);
+            var bins = filtBins.ToFullArray(x => x.bin, x => x.cnt, out var firstBin, 0L);
             return new TwoPowBinsResult
             {
                 BinSize2Exp = log2,
                 BinCounts = bins,
-                Offset = minIdx,
+                Offset = minIdx + firstBin,
             };
         }
     }

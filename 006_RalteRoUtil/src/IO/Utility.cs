@@ -86,11 +86,15 @@ namespace RalteRo.Util.IO
         {
             if (stream == null) return null;
             if (bufferSize == 0) bufferSize = DefaultBufferSize;
-            // A non-negative length is only a capacity hint here; CopyToAsync still reads to end
-            // of stream even when count is smaller.
             var l = _calculateReadLength(stream, count);
-
-            var toStream = l >= 0 ? new MemoryStream(l) : new MemoryStream();
+            if (l >= 0)
+            {   // Reads l bytes, as ToMemoryStream does
+                var buffer = new byte[l];
+                int n = await stream.CopyAsyncTo(buffer, count: l);
+                if (closeAfterReading) stream.Close();
+                return new MemoryStream(buffer, 0, n);
+            }
+            var toStream = new MemoryStream();
             await stream.CopyToAsync(toStream, bufferSize, cancellationToken);
             if (closeAfterReading) stream.Close();
             // Rewinds so callers can read the copied content right away.

@@ -1,7 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reactive.Concurrency;
-using System.Reactive.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 namespace RalteRo.Util.Linq
@@ -17,9 +18,35 @@ namespace RalteRo.Util.Linq
                                                                  IScheduler scheduler = default,
                                                                  CancellationToken cancellationToken = default)
         {
-            // Items are produced on the scheduler and buffered by the blocking enumerable;
-            // boundedCapacity and cancellationToken are accepted here but not used.
-            return source.ToObservable(scheduler ?? DefaultBufferScheduler).ToEnumerable().GetEnumerator();
+            // Items are produced on the scheduler into a buffer of boundedCapacity items; the token,
+            // or disposing the enumerator, stops the producer, and the token ends the enumeration.
+            var buffer = new BlockingCollection<TSource>(boundedCapacity);
+            var stop = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+            Exception error = null;
+            (scheduler ?? DefaultBufferScheduler).Schedule(() =>
+            {
+                try
+                {
+                    foreach (var item in source)
+                        buffer.Add(item, stop.Token);
+                }
+                catch (Exception e) { error = e; }
+                finally { buffer.CompleteAdding(); }
+            });
+            return Drain(buffer, stop, () => error, cancellationToken);
+        }
+
+        private static IEnumerator<TSource> Drain<TSource>(BlockingCollection<TSource> buffer, CancellationTokenSource stop,
+                                                           Func<Exception> error, CancellationToken cancellationToken)
+        {
+            try
+            {
+                foreach (var item in buffer.GetConsumingEnumerable(cancellationToken))
+                    yield return item;
+                if (error() != null)
+                    ExceptionDispatchInfo.Capture(error()).Throw();
+            }
+            finally { stop.Cancel(); }
         }
 
         public static IScheduler DefaultBufferScheduler = TaskPoolScheduler.Default;

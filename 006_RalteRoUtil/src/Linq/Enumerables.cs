@@ -37,13 +37,13 @@ namespace RalteRo.Util.Linq {
 					// these advance together with min after the result is produced.
 					while(!heap.IsEmpty && itComparer.Compare(heap.FindMin(), min) == 0) {
 						var it = heap.DeleteMin();
-						// An exhausted iterator tied with an exhausted min means all are done;
-						// without defaultTo there is no value to stand in for it, so the sequence
-						// ends.
-						if(!it.HasCurrent && defaultTo == null)
-							yield break;
 						ties.AddLast(it);
 					}
+
+					// Once a source is exhausted, without defaultTo there is no value to stand in
+					// for it, so the sequence ends.
+					if(defaultTo == null && its.Any(x => !x.HasCurrent))
+						yield break;
 
 					// The result covers every source in its original order, not only the tied
 					// ones; exhausted sources are filled by defaultTo with their index.

@@ -20,5 +20,13 @@ namespace RalteRo.Tests.Util
             Assert.Equal(10, parent["a"]);
             Assert.Throws<System.ArgumentException>(() => view.Add("b", 5));
         }
+
+        [Fact]
+        public void U10_FilterKeys_CopiesTheViewIntoAList()
+        {
+            var parent = new Dictionary<string, int> { ["a"] = 1, ["b"] = 2, ["c"] = 3 };
+
+            Assert.Equal(new[] { "a=1", "c=3" }, parent.FilterKeys("a", "c").ToList().Select(p => $"{p.Key}={p.Value}"));
+        }
     }
 }

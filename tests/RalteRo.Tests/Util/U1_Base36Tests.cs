@@ -11,6 +11,7 @@ namespace RalteRo.Tests.Util
         {
             Assert.Equal("1z", Base36.Encode(71));
             Assert.Equal(71, Base36.Decode("1Z"));
+            Assert.Equal("0", Base36.Encode(0));
             Assert.Equal(long.MaxValue, Base36.Decode(Base36.Encode(long.MaxValue)));
         }
 

@@ -78,7 +78,7 @@ namespace RalteRo.Tests.Util
             var s = Interval.FromSeconds(1);
             var epoch = Interval.DefaultEpoch();
             Assert.Equal(2, s.Index(epoch.AddMilliseconds(2500)));
-            Assert.Equal(epoch.AddSeconds(-1), s.Truncate(epoch.AddMilliseconds(-1500)));
+            Assert.Equal(epoch.AddSeconds(-2), s.Truncate(epoch.AddMilliseconds(-1500)));
             Assert.Equal(T, s.Ceil(T));
             var m5 = Interval.FromMinutes(5);
             Assert.Equal(3, m5.Diff(T, T.AddMinutes(14)));
@@ -86,6 +86,17 @@ namespace RalteRo.Tests.Util
             Assert.Equal(epoch.AddMinutes(15), m5.TimeStamp(3));
             Assert.Equal(TimeFrame.Starting(epoch.AddMinutes(15), TimeSpan.FromMinutes(5)), m5.TimeFrame(3));
             Assert.Equal(DateTime.MaxValue, Interval.FromDays(1).Ceil(DateTime.MaxValue.AddHours(-1)));
+        }
+
+        [Fact]
+        public void Buckets_RoundDownBeforeTheEpoch()
+        {
+            var m = Interval.FromMinutes(1);
+            var t = new DateTime(1999, 12, 31, 23, 59, 30, DateTimeKind.Utc);
+            Assert.Equal(t.AddSeconds(-30), m.Floor(t));
+            Assert.Equal(Interval.DefaultEpoch(), m.Ceil(t));
+            Assert.Equal(T.Date.AddHours(10).AddMinutes(38), m.Floor(T.Date.AddHours(10).AddMinutes(38).AddSeconds(12), T.Date.AddHours(11)));
+            Assert.Equal(1, m.IndexCount(TimeSpan.FromSeconds(90)));
         }
 
         [Fact]
@@ -97,9 +108,9 @@ namespace RalteRo.Tests.Util
             Assert.Equal(start.AddHours(10), parts.Last().EndAt);
             Assert.Throws<ArgumentException>(() =>
                 Interval.FromHours(1).BreakFrame(TimeFrame.Starting(start, TimeSpan.FromHours(2)), 3).ToList());
-            // 00:30-03:15 holds 2 buckets counted from a 00:45 epoch (3 from the default one)
+            // 00:30-03:15 holds 2 buckets counted from a 00:20 epoch (3 from the default one)
             var offset = TimeFrame.Starting(start.AddMinutes(30), TimeSpan.FromMinutes(165));
-            Assert.Equal(2, Interval.FromHours(1).BreakFrame(offset, 1, start.AddMinutes(45)).Count());
+            Assert.Equal(2, Interval.FromHours(1).BreakFrame(offset, 1, start.AddMinutes(20)).Count());
         }
     }
 }

@@ -35,5 +35,23 @@ namespace RalteRo.Tests.Util
             var ex = Assert.Throws<InvalidOperationException>(() => { while (it.MoveNext()) { } });
             Assert.Equal("source failed", ex.Message);
         }
+
+        [Fact]
+        public void U27_ProcessAsync_StaysWithinItsCapacityAndStopsOnCancellation()
+        {
+            var produced = 0;
+            using (var it = Enumerable.Range(0, 200).Select(i => Interlocked.Increment(ref produced)).ProcessAsync(boundedCapacity: 2))
+            {
+                Assert.True(it.MoveNext());
+                Thread.Sleep(300);
+                Assert.InRange(Volatile.Read(ref produced), 1, 4);
+            }
+            using (var cts = new CancellationTokenSource())
+            {
+                cts.Cancel();
+                var it = Enumerable.Range(0, 3).ProcessAsync(cancellationToken: cts.Token);
+                Assert.ThrowsAny<OperationCanceledException>(() => it.MoveNext());
+            }
+        }
     }
 }

@@ -27,6 +27,14 @@ namespace RalteRo.Tests.Util
         }
 
         [Fact]
+        public void U28_ZipOrdered_EndsWithTheShortestSourceWithoutDefaultTo()
+        {
+            var sources = new[] { new[] { 1, 2, 3 }, new[] { 1, 2 } };
+
+            Assert.Equal(new[] { "1 1", "2 2" }, sources.ZipOrdered(xs => string.Join(" ", xs)).ToList());
+        }
+
+        [Fact]
         public void U28_ZipOrdered_OfTwoSequencesEndsWithTheShorter()
         {
             var zipped = new[] { 1, 2, 4 }.ZipOrdered(new[] { 2, 3 }, (a, b) => a * 10 + b, (a, b) => a.CompareTo(b)).ToList();

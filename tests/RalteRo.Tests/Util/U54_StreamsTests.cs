@@ -78,5 +78,12 @@ namespace RalteRo.Tests.Util
             Assert.Equal(Data.Take(3), new ProxyStream(new MemoryStream(Data)).ToMemoryStream(count: 3).ToArray());
             Assert.Throws<ObjectDisposedException>(() => ((NoSeek)unseekable).Parent.ReadByte());
         }
+
+        [Fact]
+        public async Task U54_ToMemoryStreamAsync_StopsAtCount()
+        {
+            var copy = await new MemoryStream(Data) { Position = 2 }.ToMemoryStreamAsync(count: 4);
+            Assert.Equal(Data.Skip(2).Take(4), copy.ToArray());
+        }
     }
 }

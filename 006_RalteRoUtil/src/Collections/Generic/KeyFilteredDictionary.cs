@@ -52,7 +52,10 @@ namespace RalteRo.Util.Collections.Generic {
                 _parent.Remove(key);
         }
 
-        public void CopyTo(KeyValuePair<TKey, TValue>[] array, int arrayIndex) => this.ToList().CopyTo(array, arrayIndex);
+        public void CopyTo(KeyValuePair<TKey, TValue>[] array, int arrayIndex) {
+            foreach (var item in this)
+                array[arrayIndex++] = item;
+        }
 
         public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator() =>
             Keys.Select(k => new KeyValuePair<TKey, TValue>(k, _parent[k])).GetEnumerator();
