@@ -131,11 +131,11 @@ namespace RalteRo.CardReader
 
         /// <summary>
         /// Gets one reader and then reads and ejects cards until an exception leaves the loop; the
-        /// outer loop then asks getCardReader for a new reader.
+        /// reader is then disposed and the outer loop asks getCardReader for a new reader.
         /// </summary>
         protected async Task InnerDriveReadings(Func<Task<ICardReader>> getCardReader, Func<ICardReadInfo, ICardAnalysis, Task<CardIdUpdateDecision>> updateCardIdDecision, CancellationToken cancellationToken)
         {
-            var cr = await getCardReader().ConfigureAwait(false);
+            using var cr = await getCardReader().ConfigureAwait(false);
 
             while (true)
             {

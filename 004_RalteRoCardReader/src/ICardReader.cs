@@ -5,8 +5,7 @@ using System.Threading.Tasks;
 namespace RalteRo.CardReader
 {
     /// <summary>
-    /// Each method takes a cancellation token; the driver disposes nothing and leaves the reader
-    /// open.
+    /// Each method takes a cancellation token; the driver disposes a reader once it gives it up.
     /// </summary>
     public interface ICardReader : IDisposable
     {

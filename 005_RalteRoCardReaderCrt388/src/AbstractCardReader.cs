@@ -78,9 +78,10 @@ namespace RalteRo.CardReader.Crt388
         protected virtual void Dispose(bool disposing)
         {
             // DisposedValue makes repeated disposal a no-op, so overrides should check it or call
-            // the base.
+            // the base. An owned driver is disposed with the reader.
             if (!DisposedValue)
             {
+                if (disposing && Owned) Driver?.Dispose();
                 DisposedValue = true;
             }
         }

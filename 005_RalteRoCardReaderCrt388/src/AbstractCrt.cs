@@ -145,6 +145,8 @@ namespace RalteRo.CardReader.Crt388
                 // HINT: we ignore bcc, if plain ETX was received, because of Crt310_Coin_Exception_1.pcapng
                 return ptr - offset - 1;
             } 
+            // Any other reply one byte short still waits for its last byte.
+            if (count < min_reply_length) return 0;
             
             
             if (!ignoreBcc)

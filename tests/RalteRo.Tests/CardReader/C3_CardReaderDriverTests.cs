@@ -15,7 +15,7 @@ namespace RalteRo.Tests.CardReader
         private class QueueReader : ICardReader
         {
             public readonly Queue<IReadState> States = new Queue<IReadState>();
-            public int Reads, Ejects;
+            public int Reads, Ejects, Disposed;
             public Exception Fails;
 
             public Task<IReadState> ReadTracks(TrackMode mode, TrackSelection trackSelection, CancellationToken cancellationToken)
@@ -29,7 +29,7 @@ namespace RalteRo.Tests.CardReader
             public Task<bool> Reload(CancellationToken cancellationToken) => EjectCard(cancellationToken);
             public Task<bool> ReaderPresent(CancellationToken cancellationToken) => Task.FromResult(true);
             public Task Initialize(CancellationToken cancellationToken) => Task.FromResult(0);
-            public void Dispose() { }
+            public void Dispose() => Disposed++;
         }
 
         private static CardReaderDriver Driver(int? maxTries = null) =>
@@ -95,19 +95,28 @@ namespace RalteRo.Tests.CardReader
         }
 
         [Fact]
-        public async Task C3_DriveReadings_ReportsFailingReaderAndEndsOnCancellation()
+        public async Task C3_DriveReadings_ReportsFailingReadersDisposesThemAndEndsOnCancellation()
         {
             var driver = Driver();
-            var reader = new QueueReader { Fails = new IOException("port gone") };
+            var aborting = new QueueReader();
+            aborting.States.Enqueue(Cards.Card(5));
+            aborting.States.Enqueue(Cards.Card(7));
+            var readers = new[] { aborting, new QueueReader { Fails = new IOException("port gone") }, new QueueReader() };
+            var given = 0;
             var errors = new List<Exception>();
             using (var cts = new CancellationTokenSource())
             {
-                driver.AnalysisException += (s, e) => { errors.Add(e.Exception); cts.Cancel(); };
-                var run = driver.DriveReadings(() => Task.FromResult<ICardReader>(reader), null, cts.Token);
+                driver.AnalysisException += (s, e) => errors.Add(e.Exception);
+                var run = driver.DriveReadings(() =>
+                {
+                    if (given == readers.Length - 1) cts.Cancel();
+                    return Task.FromResult<ICardReader>(readers[given++]);
+                }, null, cts.Token);
                 Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(10))));
                 await Assert.ThrowsAnyAsync<OperationCanceledException>(() => run);
             }
-            Assert.IsType<IOException>(Assert.Single(errors));
+            Assert.Equal(new[] { typeof(NotSupportedException), typeof(IOException) }, errors.Select(e => e.GetType()));
+            Assert.Equal(new[] { 1, 1, 1 }, readers.Select(r => r.Disposed));
         }
     }
 }

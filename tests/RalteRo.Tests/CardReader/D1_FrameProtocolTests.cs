@@ -91,6 +91,19 @@ namespace RalteRo.Tests.CardReader
         }
 
         [Fact]
+        public async Task D1_ReplyShortOfItsBccWaitsForIt()
+        {
+            var shortOfBcc = new byte[] { 0x02, 0x00, 0x05, 0x50, 0x45, 0x37, 0x59, 0x7F, 0x03 };
+            Assert.False(Crt388.Default.TryParseResponse(shortOfBcc, out _));
+
+            var line = new ScriptDriver(new byte[] { 0x06 }, shortOfBcc, new byte[] { 0x00 }, new byte[] { 0x06 }, Reply(0x02, (byte)'P', (byte)'0', (byte)':', (byte)'7'));
+            var first = await Crt388.Default.Execute(line, Crt388.Default.C((byte)'E', (byte)'7'), CancellationToken.None);
+            Assert.Equal(new byte[] { 0x59, 0x7F }, first.Sdt);
+            var second = await Crt388.Default.Execute(line, Crt388.Default.C((byte)'0', (byte)':'), CancellationToken.None);
+            Assert.Equal(new[] { (byte)'7' }, second.Sdt);
+        }
+
+        [Fact]
         public void D1_IsOkAndAssertValidResponse()
         {
             var crt = Crt388.Default;

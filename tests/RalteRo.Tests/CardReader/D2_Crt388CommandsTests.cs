@@ -50,6 +50,28 @@ namespace RalteRo.Tests.CardReader
             Assert.False(await reader.EjectCard());
         }
 
+        private class CountingDriver : IDriver
+        {
+            public int Disposed;
+            public Task<int> ReadAsync(byte[] buffer, int index, int count, System.Threading.CancellationToken cancellationToken) => Task.FromResult(0);
+            public Task WriteAsync(byte[] buffer, int index, int count, System.Threading.CancellationToken cancellationToken) => Task.FromResult(0);
+            public void Dispose() => Disposed++;
+        }
+
+        [Fact]
+        public void D2_DisposingAReaderDisposesTheDriverItOwns()
+        {
+            var owned = new CountingDriver();
+            var reader = new Crt388CardReader(owned, TimeSpan.FromSeconds(1));
+            reader.Dispose();
+            reader.Dispose();
+            Assert.Equal(1, owned.Disposed);
+
+            var lent = new CountingDriver();
+            new Crt388CardReader(lent, TimeSpan.FromSeconds(1), owned: false).Dispose();
+            Assert.Equal(0, lent.Disposed);
+        }
+
         [Fact]
         public async Task D2_ReaderPresentAndRefusedInitialize()
         {
