@@ -13,13 +13,14 @@ namespace RalteRo.LightningRegistration
             ViewModelNavigator.Register(NavigationPageId.ReportCreate, this);
 
             // A published analysis brings this page forward showing it, then the report is made
-            // from it.
+            // from it, only when the page is really shown (a refused licence blocks navigation).
             Messenger.Subscribe<CardAnalysis>(analysis =>
             {
                 Analysis = analysis;
                 OnPropertyChanged("Analysis");
                 Messenger.Publish(new ViewModelNavigator.Navigation(NavigationPageId.ReportCreate));
-                reporter.Generate(analysis);
+                if (ViewModelNavigator.IsCurrent(this))
+                    reporter.Generate(analysis);
                 return true;
             });
         }

@@ -7,7 +7,7 @@ CREATE TABLE [dbo].[Reports] (
     [Timestamp]             DATETIME       NULL CONSTRAINT [DF_Reports_Timestamp] DEFAULT (GETDATE()),
     [Ampere]                FLOAT          NULL,
     [Distance]              FLOAT          NOT NULL CONSTRAINT [DF_Reports_Distance] DEFAULT (0),
-    [Installation]          NVARCHAR (MAX) NULL,
+    [Installation]          NVARCHAR (MAX) NOT NULL CONSTRAINT [DF_Reports_Installation] DEFAULT (N''),
     [DetectorShape]         INT            NOT NULL CONSTRAINT [DF_Reports_DetectorShape] DEFAULT (0),
     [HighCoComplete]        FLOAT          NULL,
     [LowCoComplete]         FLOAT          NULL,

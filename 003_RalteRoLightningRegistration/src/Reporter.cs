@@ -55,6 +55,7 @@ namespace RalteRo.LightningRegistration
             MemoryStream stream = new MemoryStream();
             using (stream)
             {
+                document.Save(stream, SaveOptions.PdfDefault);
             }
 
             // SQL-Stuff
@@ -68,7 +69,7 @@ namespace RalteRo.LightningRegistration
                 Report report2 = new Report();
                 report2.CardId = cardAnalysis.CardId;
                 report2.Ampere = cardAnalysis.Ampere;
-                report2.PDF = new byte[] { 1, 2, 3, 4, 5 };
+                report2.PDF = stream.ToArray();
 
                 db.Log = new DebugTextWriter();
     

@@ -33,6 +33,16 @@ namespace GemBox.Document
     {
     }
 
+    /// <summary>How a document is saved to a stream; only the PDF default is here.</summary>
+    public sealed class SaveOptions
+    {
+        public static readonly SaveOptions PdfDefault = new SaveOptions();
+
+        private SaveOptions()
+        {
+        }
+    }
+
     public sealed class DocumentModel
     {
         internal static readonly XNamespace W = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
@@ -85,11 +95,18 @@ namespace GemBox.Document
                     SaveDocx(path);
                     break;
                 case ".pdf":
-                    PdfWriter.Write(path, TextLines());
+                    using (var file = new FileStream(path, FileMode.Create))
+                        Save(file, SaveOptions.PdfDefault);
                     break;
                 default:
                     throw new NotSupportedException("The GemBox.Document stand-in saves .docx and .pdf only: " + path);
             }
+        }
+
+        /// <summary>Saves into a stream; PDF (rendered as plain text lines) is the only format here.</summary>
+        public void Save(Stream stream, SaveOptions options)
+        {
+            PdfWriter.Write(stream, TextLines());
         }
 
         private void SaveDocx(string path)
@@ -102,7 +119,7 @@ namespace GemBox.Document
                     using (var stream = zip.CreateEntry(part.Key).Open())
                     {
                         if (TextParts.TryGetValue(part.Key, out var xml))
-                            xml.Save(stream, SaveOptions.DisableFormatting);
+                            xml.Save(stream, System.Xml.Linq.SaveOptions.DisableFormatting);
                         else
                             stream.Write(part.Value, 0, part.Value.Length);
                     }
@@ -140,7 +157,7 @@ namespace GemBox.Document
         private const int LineChars = 90;
         private const int PageLines = (PageHeight - 2 * Margin) / Leading;
 
-        public static void Write(string path, IEnumerable<string> lines)
+        public static void Write(Stream file, IEnumerable<string> lines)
         {
             var pages = new List<List<string>>();
             foreach (var line in lines.SelectMany(Wrap))
@@ -172,22 +189,19 @@ namespace GemBox.Document
                 objects.Add("<< /Length " + Latin1.GetByteCount(content.ToString()) + " >>\nstream\n" + content + "\nendstream");
             }
 
-            using (var file = new FileStream(path, FileMode.Create))
+            var offsets = new List<long>();
+            Put(file, "%PDF-1.4\n");
+            for (int i = 0; i < objects.Count; i++)
             {
-                var offsets = new List<long>();
-                Put(file, "%PDF-1.4\n");
-                for (int i = 0; i < objects.Count; i++)
-                {
-                    offsets.Add(file.Position);
-                    Put(file, (i + 1) + " 0 obj\n" + objects[i] + "\nendobj\n");
-                }
-                long xref = file.Position;
-                var table = new StringBuilder("xref\n0 " + (objects.Count + 1) + "\n0000000000 65535 f \n");
-                foreach (var offset in offsets)
-                    table.Append(offset.ToString("D10", CultureInfo.InvariantCulture) + " 00000 n \n");
-                table.Append("trailer\n<< /Size " + (objects.Count + 1) + " /Root 1 0 R >>\nstartxref\n" + xref + "\n%%EOF\n");
-                Put(file, table.ToString());
+                offsets.Add(file.Position);
+                Put(file, (i + 1) + " 0 obj\n" + objects[i] + "\nendobj\n");
             }
+            long xref = file.Position;
+            var table = new StringBuilder("xref\n0 " + (objects.Count + 1) + "\n0000000000 65535 f \n");
+            foreach (var offset in offsets)
+                table.Append(offset.ToString("D10", CultureInfo.InvariantCulture) + " 00000 n \n");
+            table.Append("trailer\n<< /Size " + (objects.Count + 1) + " /Root 1 0 R >>\nstartxref\n" + xref + "\n%%EOF\n");
+            Put(file, table.ToString());
         }
 
         private static readonly Encoding Latin1 = Encoding.GetEncoding("iso-8859-1");
