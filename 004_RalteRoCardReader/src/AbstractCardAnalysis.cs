@@ -54,7 +54,7 @@ namespace RalteRo.CardReader
 		public async Task Update(IReadState state)
 		{
 			var reading = Reading.ParseState(state, out var ex);
-			if (reading == null) return;
+			if (reading == null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex).Throw();
 			// Reads the card id once at add time so a parse fault there surfaces before the
 			// reading is stored.
 			var _ = reading.CardReadInfo.CardId;

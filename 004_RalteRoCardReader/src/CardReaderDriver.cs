@@ -41,6 +41,7 @@ namespace RalteRo.CardReader
             CardAnalysis = cardAnalysis;
             EjectConfidence = ejectConfidence ?? DefaultEjectConfidence;
             MaxTries = maxTries ?? DefaultMaxTries;
+            ExceptionLogLevel = DefaultExceptionLogLevel;
         }
 
 
@@ -99,7 +100,7 @@ namespace RalteRo.CardReader
         {
             try
             {
-                Logger.Log(LogLevel.Debug).Message("Exception reading card").Exception(ex).Write();
+                Logger.Log(ExceptionLogLevel).Message("Exception reading card").Exception(ex).Write();
             }
             finally
             {

@@ -55,10 +55,10 @@ namespace RalteRo.CardReader.Crt388
                 Logger.Trace("Found STX @{0}", i);
                 var toc = TryParseResponseEx(buf, i, (int)pending.Length - i, out resp, ignoreBcc);
                 Logger.Trace("STX @{0}, used byte: {1}, resp: {2}", i, toc, resp);
-                // Skips the bytes the parse reported; 0 (too short so far) leaves i where it is
-                // and the scan goes on from the next byte.
-                i += toc;
+                // A start that gives no frame (0: too short so far, 1: not a frame) leaves i where
+                // it is and the scan goes on from the next byte; a frame is consumed whole.
                 if (resp == null) continue;
+                i += toc;
                 consumedToPtr = i;
 
                 break;

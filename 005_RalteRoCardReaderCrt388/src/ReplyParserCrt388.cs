@@ -75,7 +75,7 @@ namespace RalteRo.CardReader.Crt388
 
             // At least two bytes must follow the separator (a status byte plus data or LRC);
             // otherwise nothing is read.
-            if (bi < l - 2)
+            if (bi <= l - 2)
             {
                 // Read ST0
                 st0 = buffer[bi++];
