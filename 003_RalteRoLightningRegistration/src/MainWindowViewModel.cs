@@ -199,7 +199,7 @@ Press Control-C to copy the entire content to clipboard.
                         .Select(r => r.Ampere == null).ToList();
                 }
             }
-            catch (Exception ex) when (ex is SqlException || ex is System.Data.Entity.Core.EntityException)
+            catch (Exception ex)
             {
                 AlertMissingDb(ex);
             }

@@ -28,7 +28,7 @@ namespace RalteRo.LightningRegistration
     public class ReportArchivePageViewModel : PageViewModelBase
     {
         private string _searchField;
-        public List<ReportLine> ReportLines { get; set; }
+        public List<ReportLine> ReportLines { get; set; } = new List<ReportLine>();
         /// <summary>
         /// The setter re-filters right away only once Activate has created ReportView; before that
         /// it just stores the text.
@@ -163,7 +163,7 @@ namespace RalteRo.LightningRegistration
             bool found = false;
 
             ReportLine tab = item as ReportLine;
-            tab.Date.Value.ToString(Configuration.Locals("DateFormatString")).Contains(SearchText);
+            tab.Date?.ToString(Configuration.Locals("DateFormatString")).Contains(SearchText);
 
             //If Column name is given, look for match in the specified attribute
             if (SearchColumnName != null)
@@ -178,7 +178,7 @@ namespace RalteRo.LightningRegistration
                 catch (Exception e)
                 { }
             }
-            else if (tab.Date.Value.ToString(Configuration.Locals("DateFormatString")).Contains(SearchText)
+            else if (tab.Date?.ToString(Configuration.Locals("DateFormatString")).Contains(SearchText) == true
                     || tab.CardId.ToString().IndexOf(SearchText, StringComparison.OrdinalIgnoreCase) >= 0
                     || tab.InstallationText.IndexOf(SearchText, StringComparison.OrdinalIgnoreCase) >= 0
                     || tab.Ampere.ToString().IndexOf(SearchText, StringComparison.OrdinalIgnoreCase) >= 0
@@ -366,8 +366,8 @@ namespace RalteRo.LightningRegistration
                 }
 
                 var pdfEntry = archive.CreateEntry(GenerateFileName(Configuration.Locals("ReportFileNamePrefix"), report, "pdf"));
-                // An entry with no content is still written if PdfFile is empty.
-                using (var writer = new MemoryStream(report.PdfFile))
+                // An entry with no content is still written if PdfFile is empty or missing.
+                using (var writer = new MemoryStream(report.PdfFile ?? new byte[0]))
                 {
                     writer.CopyTo(pdfEntry.Open());
                 }

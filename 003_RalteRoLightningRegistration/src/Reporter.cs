@@ -95,7 +95,7 @@ namespace RalteRo.LightningRegistration
                 foreach (var rep in db.Reports)
                     { }
 
-                } catch (Exception e) { }
+                } catch (Exception e) { MainWindowViewModel.AlertMissingDb(e); }
 
             }
 

@@ -42,5 +42,26 @@ namespace RalteRo.Tests.Program
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void P5_SaveReportData_AReportWithoutPdfGetsAnEmptyPdfEntry()
+        {
+            var report = new Reports { Id = 8, CardId = 987, Timestamp = new DateTime(2026, 1, 2, 3, 4, 5) };
+            var path = Path.GetTempFileName();
+            try
+            {
+                new ReportSaver().SaveReportData(report, path);
+
+                using (var zip = new ZipArchive(File.OpenRead(path)))
+                {
+                    Assert.Equal("Report_987_8_20260102-030405.pdf", zip.Entries[1].FullName);
+                    Assert.Equal(0, zip.Entries[1].Length);
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
