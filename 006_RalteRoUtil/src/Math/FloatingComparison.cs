@@ -9,10 +9,17 @@ namespace RalteRo.Util.Math
     public static class FloatingComparison
     {
         /// <summary>
-        /// Returns true if the given floating point numbers are within a precision value of each other
+        /// Smallest positive normal values; below them a relative difference is meaningless.
+        /// </summary>
+        const float FloatMinNormal = 1.17549435E-38f;
+        const double DoubleMinNormal = 2.2250738585072014E-308;
+
+        /// <summary>
+        /// Returns true if the given floating point numbers are within a precision value of each other;
+        /// the default is the machine epsilon, about one rounding step apart
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public  static bool NearlyEqual(this float a, float b, float epsilon = float.MinValue)
+        public  static bool NearlyEqual(this float a, float b, float epsilon = 1.1920929E-07f)
         {
             // Exact equality short-circuits first, so equal infinities compare true before any
             // subtraction.
@@ -23,9 +30,9 @@ namespace RalteRo.Util.Math
 
             // Near zero a relative difference is meaningless, so this branch compares the absolute
             // difference instead.
-            if (a == 0.0 || b == 0.0 || diff < float.Epsilon)
+            if (a == 0.0 || b == 0.0 || diff < FloatMinNormal)
             {
-                return diff < epsilon * float.Epsilon;
+                return diff < epsilon * FloatMinNormal;
             }
             else
             {
@@ -36,10 +43,11 @@ namespace RalteRo.Util.Math
         }
 
         /// <summary>
-        /// Returns true if the given floating point numbers are within a precision value of each other
+        /// Returns true if the given floating point numbers are within a precision value of each other;
+        /// the default is the machine epsilon, about one rounding step apart
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static bool NearlyEqual(this double a, double b, double epsilon = float.MinValue)
+        public static bool NearlyEqual(this double a, double b, double epsilon = 2.220446049250313E-16)
         {
             // Same scheme as the float overload, carried out in double precision.
             if (a == b) return true;
@@ -47,9 +55,9 @@ namespace RalteRo.Util.Math
             var bAbs = System.Math.Abs(b);
             var diff = System.Math.Abs(a - b);
 
-            if (a == 0.0 || b == 0.0 || diff < double.Epsilon)
+            if (a == 0.0 || b == 0.0 || diff < DoubleMinNormal)
             {
-                return diff < epsilon * double.Epsilon;
+                return diff < epsilon * DoubleMinNormal;
             }
             else
             {

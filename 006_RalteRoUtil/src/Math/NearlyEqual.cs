@@ -34,7 +34,7 @@ namespace RalteRo.Util.Math
         public static NearlyEqualComparerFloat Default = new NearlyEqualComparerFloat();
         public Single Epsilon;
 
-        public NearlyEqualComparerFloat(Single epsilon = Single.MinValue) { this.Epsilon = epsilon; }
+        public NearlyEqualComparerFloat(Single epsilon = 1.1920929E-07f) { this.Epsilon = epsilon; }
 
         public Boolean Equals(Single x, Single y)
         {
@@ -56,7 +56,7 @@ namespace RalteRo.Util.Math
         public static NearlyEqualComparerDouble Default = new NearlyEqualComparerDouble();
         public Double Epsilon;
 
-        public NearlyEqualComparerDouble(Double epsilon = Double.Epsilon) { this.Epsilon = epsilon; }
+        public NearlyEqualComparerDouble(Double epsilon = 2.220446049250313E-16) { this.Epsilon = epsilon; }
 
         public Boolean Equals(Double x, Double y)
         {
