@@ -263,6 +263,8 @@ namespace RalteRo.Util.IO
         public static int CopyTo(this IList<byte> data, Stream s,
             int offset = 0, int count = 0)
         {
+            // A count of 0 or less writes everything from offset on.
+            if (count <= 0) count = data.Count - offset;
             var dataA = data as byte[];
             if (dataA == null)
             {
@@ -272,8 +274,6 @@ namespace RalteRo.Util.IO
                 offset = 0;
                 count = dataA.Length;
             }
-            // For an array, offset and count are used as given, so the default count of 0 writes
-            // nothing.
             s.Write(dataA, offset, count);
             return count;
         }
@@ -281,6 +281,8 @@ namespace RalteRo.Util.IO
         public static async Task<int> CopyToAsync(this IList<byte> data, Stream s,
           int offset = 0, int count = 0, System.Threading.CancellationToken cancellationToken = (default(System.Threading.CancellationToken)))
         {
+            // A count of 0 or less writes everything from offset on.
+            if (count <= 0) count = data.Count - offset;
             // A non-array list is first copied into a new array covering just the requested range,
             // so offset and count are reset to that array.
             var dataA = data as byte[];
@@ -381,9 +383,8 @@ namespace RalteRo.Util.IO
                     Position = checked(Position + offset);
                     break;
                 case SeekOrigin.End:
-                    // The offset is subtracted, so a positive offset moves back from the end,
-                    // unlike the usual Stream convention.
-                    Position = checked(Parent.Count * TypeLength - offset);
+                    // As usual for streams, a negative offset moves back from the end.
+                    Position = checked(Parent.Count * TypeLength + offset);
                     break;
                 default:
                     throw new NotSupportedException($"SeekOrigin: {origin} not supported for Stream {this}");

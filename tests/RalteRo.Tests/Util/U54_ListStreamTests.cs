@@ -20,6 +20,8 @@ namespace RalteRo.Tests.Util
             stream.Position = 0;
             stream.Write(new byte[] { 9, 8 }, 0, 2);
             Assert.Equal(new byte[] { 1, 9, 8, 4, 5 }, list);
+            Assert.Equal(2, stream.Seek(-1, SeekOrigin.End));
+            Assert.Equal(4, stream.ReadByte());
         }
 
         [Fact]

@@ -51,6 +51,11 @@ namespace RalteRo.Tests.Util
             Assert.Equal(2, Data.ToList().CopyTo(written, offset: 1, count: 2));
             Assert.Equal(3, Data.CopyTo(written, offset: 7, count: 3));
             Assert.Equal(new byte[] { 2, 3, 8, 9, 10 }, written.ToArray());
+            var all = new MemoryStream();
+            Assert.Equal(10, Data.CopyTo(all));
+            Assert.Equal(10, await Data.CopyToAsync(all));
+            Assert.Equal(9, Data.ToList().CopyTo(all, offset: 1));
+            Assert.Equal(Data.Concat(Data).Concat(Data.Skip(1)), all.ToArray());
         }
 
         [Fact]
