@@ -76,6 +76,7 @@ namespace RalteRo.Util.IO
             {
                 this.Parent.Close();
             }
+            base.Close();
         }
 
         /// <summary>
@@ -92,13 +93,14 @@ namespace RalteRo.Util.IO
         }
 
         /// <summary>
-        /// The parent is disposed only when Owned is true. The base dispose runs first.
+        /// The parent is disposed only when Owned is true and not from the finalizer. The base
+        /// dispose runs first.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
             GC.SuppressFinalize(this);
             base.Dispose(disposing);
-            if (this.Owned)
+            if (disposing && this.Owned)
             {
                 this.Parent.Dispose();
             }
@@ -115,12 +117,13 @@ namespace RalteRo.Util.IO
         }
 
         /// <summary>
-        /// Equality is taken from the parent, so a wrapper compares as its parent does. Keep this
-        /// and GetHashCode forwarding together so hashing stays consistent.
+        /// A wrapper equals itself; otherwise equality is taken from the parent, so a wrapper
+        /// compares as its parent does. Keep this and GetHashCode forwarding together so hashing
+        /// stays consistent.
         /// </summary>
         public override bool Equals(object obj)
         {
-            return this.Parent.Equals(obj);
+            return ReferenceEquals(this, obj) || this.Parent.Equals(obj);
         }
 
         public override void Flush()
@@ -188,8 +191,8 @@ namespace RalteRo.Util.IO
         }
 
         /// <summary>
-        /// The finalizer disposes with disposing false, so Owned still decides whether the parent
-        /// is disposed.
+        /// The finalizer disposes with disposing false, so the parent, which may be in use or
+        /// finalized itself, is left alone.
         /// </summary>
         ~ProxyStream()
         {

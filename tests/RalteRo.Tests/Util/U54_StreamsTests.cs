@@ -17,6 +17,14 @@ namespace RalteRo.Tests.Util
             public override bool CanSeek => false;
         }
 
+        class Tracked : ProxyStream
+        {
+            public bool? Disposing;
+            public Tracked(Stream s) : base(s) { }
+            protected override void Dispose(bool disposing) { Disposing = disposing; base.Dispose(disposing); }
+            public void Finalizing() => Dispose(false);
+        }
+
         [Fact]
         public void U54_ProxyStream_PassesThroughAndClosesParentOnlyWhenOwned()
         {
@@ -33,6 +41,12 @@ namespace RalteRo.Tests.Util
             new ProxyStream(parent).Dispose();
             Assert.False(parent.CanRead);
             Assert.Throws<ArgumentNullException>(() => new ProxyStream(null));
+            var tracked = new Tracked(parent = new MemoryStream());
+            tracked.Finalizing();
+            Assert.True(parent.CanRead);
+            tracked.Dispose();
+            Assert.True(tracked.Disposing);
+            Assert.False(parent.CanRead);
         }
 
         [Fact]
