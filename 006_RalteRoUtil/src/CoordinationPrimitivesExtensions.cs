@@ -107,9 +107,10 @@ namespace RalteRo.Util
                 return Task.FromResult((IDisposable)new Releaser(sem));
             }
             // If the wait is cancelled or faults, the continuation is skipped and the returned
-            // task ends cancelled.
+            // task ends cancelled. Once the wait has acquired, the continuation always runs, so
+            // the permit gets its releaser.
             return t.ContinueWith((_,state) => (IDisposable)(new Releaser(sem)), null,
-                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Current);
+                    CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Current);
         }
     }
 }

@@ -63,7 +63,8 @@ public class UsingLock : IDisposable
     protected void Dispose(bool disposing)
     {
         _releaseLockTime = DateTime.UtcNow;
-        if (_holdingLock != null)
+        // The finalizer thread does not own the monitor, so only Dispose exits it.
+        if (disposing && _holdingLock != null)
         {
             System.Threading.Monitor.Exit(_holdingLock);
         }

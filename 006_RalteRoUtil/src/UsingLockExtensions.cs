@@ -121,11 +121,12 @@ namespace RalteRo.Util
 
             /// <summary>
             /// A finalizer runs on another thread, where Monitor.Exit on a lock it does not own
-            /// throws.
+            /// throws, so it releases only a lock its own thread holds.
             /// </summary>
             ~LockWithStats()
             {
-                Dispose();
+                if (System.Threading.Monitor.IsEntered(_holdingLockOn))
+                    Dispose();
             }
         }
     }

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using RalteRo.Util;
@@ -11,6 +14,50 @@ namespace RalteRo.Tests.Util
     {
         static Task HoldOnOtherThread(object o, ManualResetEventSlim held, ManualResetEventSlim release) =>
             Task.Factory.StartNew(() => { lock (o) { held.Set(); release.Wait(); } }, TaskCreationOptions.LongRunning);
+
+        static void FinalizeOnOtherThread(object o) =>
+            Task.Run(() => o.GetType().GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, null)).Wait();
+
+        class QueueScheduler : TaskScheduler
+        {
+            public readonly BlockingCollection<Task> Queued = new BlockingCollection<Task>();
+            protected override void QueueTask(Task task) => Queued.Add(task);
+            protected override bool TryExecuteTaskInline(Task task, bool wasQueued) => false;
+            protected override IEnumerable<Task> GetScheduledTasks() => Queued;
+            public void Run(Task task) => TryExecuteTask(task);
+        }
+
+        [Fact]
+        public void U15_DroppedLocks_AreNotExitedByTheFinalizerThread()
+        {
+            var o = new object();
+            FinalizeOnOtherThread(new UsingLock(o));
+            Assert.True(Monitor.IsEntered(o));
+            Monitor.Exit(o);
+            var h = o.UsingLockWithStats(null, null);
+            FinalizeOnOtherThread(h);
+            h.Dispose();
+            Assert.False(Monitor.IsEntered(o));
+        }
+
+        [Fact]
+        public void U15_SemaphoreUsingAsync_CancelledAfterAcquiringStillHandsOutTheReleaser()
+        {
+            var sem = new SemaphoreSlim(0);
+            var scheduler = new QueueScheduler();
+            using (var cts = new CancellationTokenSource())
+            {
+                var start = Task.Factory.StartNew(() => sem.UsingAsync(cts.Token), CancellationToken.None, TaskCreationOptions.None, scheduler);
+                scheduler.Run(scheduler.Queued.Take());
+                var pending = start.Result;
+                sem.Release();
+                var continuation = scheduler.Queued.Take();
+                cts.Cancel();
+                scheduler.Run(continuation);
+                pending.Result.Dispose();
+            }
+            Assert.Equal(1, sem.CurrentCount);
+        }
 
         [Fact]
         public void U15_UsingLock_HoldsUntilDisposedAndTimesOutWhenTaken()
