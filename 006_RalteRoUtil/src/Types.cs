@@ -19,10 +19,10 @@ namespace RalteRo.Util
                 return t.GetEnumUnderlyingType().MarshalSizeOf();
             if(t.IsValueType)
             {
-                // Walks the fields only so that a field of an unsupported type throws before
-                // Marshal.SizeOf is asked.
+                // Walks the instance fields only so that a field of an unsupported type throws
+                // before Marshal.SizeOf is asked; static fields are not part of the layout.
                 t
-                    .GetMembers()
+                    .GetMembers(BindingFlags.Instance | BindingFlags.Public)
                     .Where(x => x.MemberType == MemberTypes.Field)
                     .ForEach(x => x.UnderlyingType().MarshalSizeOf());
                 return Marshal.SizeOf(t);

@@ -86,22 +86,30 @@ namespace RalteRo.Util.Rx
             // MoveNext and Current are wrapped in try/catch because a yield cannot sit inside a
             // try with a catch; any failure is reported through OnError and then rethrown.
             bool hadMore;
-            do
+            try
             {
-                try
+                do
                 {
-                    hadMore = it.MoveNext();
+                    try
+                    {
+                        hadMore = it.MoveNext();
+                        if (hadMore)
+                            current = it.Current;
+                    }
+                    catch (Exception ex)
+                    {
+                        progress.OnError(ex);
+                        throw;
+                    }
                     if (hadMore)
-                        current = it.Current;
-                }
-                catch (Exception ex)
-                {
-                    progress.OnError(ex);
-                    throw;
-                }
-                if (hadMore)
-                    yield return current;
-            } while (hadMore);
+                        yield return current;
+                } while (hadMore);
+            }
+            finally
+            {
+                // Runs on completion, on failure and when the caller stops early.
+                it.Dispose();
+            }
 
             progress.OnCompleted();
         }

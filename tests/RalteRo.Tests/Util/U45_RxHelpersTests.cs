@@ -41,6 +41,10 @@ namespace RalteRo.Tests.Util
             log.Clear();
             observer.PushNext(3).PushError(new Exception("e")).PushCompleted();
             Assert.Equal(new[] { "next 3", "error e", "done" }, log);
+            var disposed = false;
+            IEnumerable<int> Source() { try { yield return 1; yield return 2; } finally { disposed = true; } }
+            Assert.Equal(1, Source().ProgressCompletion(observer).First());
+            Assert.True(disposed);
         }
 
         [Fact]
