@@ -263,8 +263,9 @@ namespace RalteRo.Util.MySql
                 catch (Exception ex)
                 {
                     error = ex;
-                    // Disposing the command after a failure forces makeCmd to reopen a fresh
-                    // connection on the next attempt.
+                    // The command and its connection are disposed after a failure, and makeCmd
+                    // opens a fresh connection on the next attempt.
+                    cmd?.Connection.SafeDispose();
                     cmd.SafeDispose();
                     cmd = null;
                     ++retry;

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -77,6 +79,16 @@ namespace RalteRo.Tests.Util
                     values = values.Concat(new[] { await a2.Next(), await a.Next() }).ToArray();
                 Assert.Equal(values.Length, values.Distinct().Count());
             }
+        }
+
+        [Fact]
+        public async Task U21_MySqlSequence_FailedAttemptsDisposeTheirConnections()
+        {
+            var opened = new List<MySqlConnection>();
+            using (var s = new MySqlSequence(ct => { var c = new MySqlConnection(Cs); opened.Add(c); return Task.FromResult(c); }, 3, "u21_missing", "t_sequence_missing"))
+                await Assert.ThrowsAsync<InvalidOperationException>(() => s.Next());
+            Assert.Equal(4, opened.Count);
+            Assert.All(opened, c => Assert.Equal(ConnectionState.Closed, c.State));
         }
     }
 }
