@@ -17,6 +17,14 @@ namespace RalteRo.Tests.Util
             public override bool CanSeek => false;
         }
 
+        class Tracked : ProxyStream
+        {
+            public bool? Disposing;
+            public Tracked(Stream s) : base(s) { }
+            protected override void Dispose(bool disposing) { Disposing = disposing; base.Dispose(disposing); }
+            public void Finalizing() => Dispose(false);
+        }
+
         [Fact]
         public void U54_ProxyStream_PassesThroughAndClosesParentOnlyWhenOwned()
         {
@@ -33,6 +41,12 @@ namespace RalteRo.Tests.Util
             new ProxyStream(parent).Dispose();
             Assert.False(parent.CanRead);
             Assert.Throws<ArgumentNullException>(() => new ProxyStream(null));
+            var tracked = new Tracked(parent = new MemoryStream());
+            tracked.Finalizing();
+            Assert.True(parent.CanRead);
+            tracked.Dispose();
+            Assert.True(tracked.Disposing);
+            Assert.False(parent.CanRead);
         }
 
         [Fact]
@@ -51,6 +65,11 @@ namespace RalteRo.Tests.Util
             Assert.Equal(2, Data.ToList().CopyTo(written, offset: 1, count: 2));
             Assert.Equal(3, Data.CopyTo(written, offset: 7, count: 3));
             Assert.Equal(new byte[] { 2, 3, 8, 9, 10 }, written.ToArray());
+            var all = new MemoryStream();
+            Assert.Equal(10, Data.CopyTo(all));
+            Assert.Equal(10, await Data.CopyToAsync(all));
+            Assert.Equal(9, Data.ToList().CopyTo(all, offset: 1));
+            Assert.Equal(Data.Concat(Data).Concat(Data.Skip(1)), all.ToArray());
         }
 
         [Fact]
