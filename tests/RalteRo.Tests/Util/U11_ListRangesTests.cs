@@ -25,6 +25,10 @@ namespace RalteRo.Tests.Util
             Assert.Equal(new[] { 1, 2, 3 }, range);
             Assert.Throws<System.ArgumentOutOfRangeException>(() => range[3]);
             Assert.Throws<System.NotImplementedException>(() => range.Add(9));
+
+            var ten = new[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 };
+            Assert.Equal(new[] { 0, 3, 6 }, ten.Range(0, 3, 3));
+            Assert.Equal(new[] { 2, 5, 8 }, ten.IndexRange(2, 10, 3));
         }
 
         [Fact]

@@ -140,15 +140,15 @@ namespace RalteRo.Util.Collections.Generic {
 
             // With no offset and a count covering the stepped length, the result is the same as a
             // plain Step view, so that is returned instead.
-            if (offset == 0 && (count < 0 || count >= (list.Count / step)))
+            if (offset == 0 && (count < 0 || count >= (list.Count + step - 1) / step))
                 return list.Step(step);
 
             return new ListRange<T>(list, offset, count, step);
         }
 
         public static IList<T> IndexRange<T>(this IList<T> list, int fromIndex, int toIndex, int step = 1) {
-            // The count is the span divided by step, rounded toward zero, and toIndex is excluded.
-            return list.Range(fromIndex, (toIndex - fromIndex) / step, step);
+            // The count is the span divided by step, rounded up, and toIndex is excluded.
+            return list.Range(fromIndex, (toIndex - fromIndex + step - 1) / step, step);
         }
     }
 
