@@ -43,7 +43,7 @@ namespace RalteRo.Util.Collections
         public bool AddTuple(T1 t1, T2 t2)
         {
             // lock(this) is shared with outside code that locks the same instance; reads such as
-            // ContainsTuple and the lookups take no lock.
+            // ContainsTuple and the lookups take it too, and enumerate a copy taken under it.
             lock (this)
             {
                 var s1 = GetOrCreateT1(t1);
@@ -79,7 +79,10 @@ namespace RalteRo.Util.Collections
 
         public bool ContainsTuple(T1 t1, T2 t2)
         {
-            return _t12.TryGetValue(t1, out var x) ? x.Contains(t2) : false;
+            lock (this)
+            {
+                return _t12.TryGetValue(t1, out var x) ? x.Contains(t2) : false;
+            }
         }
 
         /// <summary>
@@ -196,9 +199,11 @@ namespace RalteRo.Util.Collections
 
         public IEnumerator<Tuple<T1, T2>> GetEnumerator()
         {
-            // Lazily enumerates the live dictionary; changing the collection during enumeration
-            // makes the standard enumerators throw.
-            return this._t12.SelectMany(x => x.Value.Select(y => Tuple.Create(x.Key, y))).GetEnumerator();
+            // Enumerates a copy taken under the lock, so changes made meanwhile are not seen.
+            lock (this)
+            {
+                return this._t12.SelectMany(x => x.Value.Select(y => Tuple.Create(x.Key, y))).ToList().GetEnumerator();
+            }
         }
 
         IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
@@ -213,9 +218,12 @@ namespace RalteRo.Util.Collections
             /// </summary>
             public IEnumerator<T2> GetEnumerator()
             {
-                return Parent._t12[
-                    Key
-                    ].GetEnumerator();
+                lock (Parent)
+                {
+                    return Parent._t12[
+                        Key
+                        ].ToList().GetEnumerator();
+                }
             }
 
             IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -240,7 +248,10 @@ namespace RalteRo.Util.Collections
 
             public bool Contains(T1 key)
             {
-                return this.Parent._t12.ContainsKey(key);
+                lock (Parent)
+                {
+                    return this.Parent._t12.ContainsKey(key);
+                }
             }
 
             public int Count => Parent._t12.Count;
@@ -249,11 +260,16 @@ namespace RalteRo.Util.Collections
             /// Throws KeyNotFoundException for an absent key, unlike Enumerable.ToLookup, which
             /// returns an empty sequence.
             /// </summary>
-            public IEnumerable<T2> this[T1 key] => Parent._t12[key];
+            public IEnumerable<T2> this[T1 key]
+            {
+                get { lock (Parent) return Parent._t12[key].ToList(); }
+            }
 
             public IEnumerator<IGrouping<T1, T2>> GetEnumerator()
             {
-                foreach (var t1 in Parent._t12.Keys)
+                List<T1> keys;
+                lock (Parent) keys = Parent._t12.Keys.ToList();
+                foreach (var t1 in keys)
                 {
                     yield return new T12Grouping(this.Parent, t1);
                 }
@@ -269,9 +285,12 @@ namespace RalteRo.Util.Collections
 
             public IEnumerator<T1> GetEnumerator()
             {
-                return Parent._t21[
-                    Key
-                    ].GetEnumerator();
+                lock (Parent)
+                {
+                    return Parent._t21[
+                        Key
+                        ].ToList().GetEnumerator();
+                }
             }
 
             IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -296,7 +315,10 @@ namespace RalteRo.Util.Collections
 
             public bool Contains(T2 key)
             {
-                return this.Parent._t21.ContainsKey(key);
+                lock (Parent)
+                {
+                    return this.Parent._t21.ContainsKey(key);
+                }
             }
 
             public int Count => Parent._t21.Count;
@@ -305,11 +327,16 @@ namespace RalteRo.Util.Collections
             /// Throws KeyNotFoundException for an absent key, unlike Enumerable.ToLookup, which
             /// returns an empty sequence.
             /// </summary>
-            public IEnumerable<T1> this[T2 key] => Parent._t21[key];
+            public IEnumerable<T1> this[T2 key]
+            {
+                get { lock (Parent) return Parent._t21[key].ToList(); }
+            }
 
             public IEnumerator<IGrouping<T2, T1>> GetEnumerator()
             {
-                foreach (var t2 in Parent._t21.Keys)
+                List<T2> keys;
+                lock (Parent) keys = Parent._t21.Keys.ToList();
+                foreach (var t2 in keys)
                 {
                     yield return new T21Grouping(this.Parent, t2);
                 }

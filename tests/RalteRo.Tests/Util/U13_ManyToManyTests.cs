@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using RalteRo.Util.Collections;
 using Xunit;
 
@@ -42,6 +43,23 @@ namespace RalteRo.Tests.Util
             Assert.Equal(new[] { Tuple.Create("y", 7) }, m);
             Assert.Throws<KeyNotFoundException>(() => m.T12["x"]);
             Assert.Equal(new[] { "y" }, m.T12.Select(g => g.Key));
+        }
+
+        [Fact]
+        public void U13_ManyToMany_ReadsWaitWhileAWriterHoldsTheLock()
+        {
+            var m = new ManyToMany<string, int>();
+            m.AddTuple("a", 1);
+            Task<bool> contains;
+            Task<List<string>> keys;
+            lock (m)
+            {
+                contains = Task.Run(() => m.ContainsTuple("a", 1));
+                keys = Task.Run(() => m.T12.Select(g => g.Key).ToList());
+                Assert.Equal(-1, Task.WaitAny(new Task[] { contains, keys }, 300));
+            }
+            Assert.True(contains.Result);
+            Assert.Equal(new[] { "a" }, keys.Result);
         }
     }
 }
