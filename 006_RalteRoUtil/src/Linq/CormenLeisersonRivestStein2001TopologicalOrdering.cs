@@ -45,7 +45,9 @@ namespace RalteRo.Util.Linq {
                     throw new NotDagException<TNode>(outEdges, outEdges.First().Key);
                 }
 
-                startFrom = allNodes; // All nodes that are not targets of edges are the starting point for topological ordering.
+                // All nodes that are not targets of edges are the starting point for topological
+                // ordering; every other key follows, so a cycle no such node reaches is still visited.
+                startFrom = allNodes.Concat(outEdges.Select(x => x.Key));
             }
 
             // Only the outer SelectMany is deferred, so traversal and cycle checks run as the

@@ -29,6 +29,7 @@ namespace RalteRo.Tests.Util
             var ex = Assert.Throws<NotDagException<string>>(() => G("ab", "ba").TopologicOrdered().ToList());
             Assert.Equal("a", ex.CyclicNode);
             Assert.Throws<NotDagException<string>>(() => G("sa", "ab", "ba").TopologicOrdered().ToList());
+            Assert.Throws<NotDagException<string>>(() => G("ab", "xy", "yx").TopologicOrdered().ToList());
             Assert.Throws<NotDagException<string>>(() => G("ab", "bc", "cb").TopologicOrdered(new[] { "a" }).ToList());
             Assert.Empty(G().TopologicOrdered());
         }
