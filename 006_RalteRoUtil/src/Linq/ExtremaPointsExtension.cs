@@ -64,15 +64,15 @@ public static class ExtremaPointsExtension
     }
 
     /// <summary>Reduces a series of measured values to its turning points: the first value, every value at which the direction of
-    /// change reverses, and the last value. NaN values after the first and repeats of the same value are skipped.</summary>
+    /// change reverses, and the last value. NaN values and repeats of the same value are skipped.</summary>
     /// <param name="values">The measured values to analyze</param>
     /// <returns>an enumerator over measured values with all non-extrema points removed</returns>
     public static IEnumerable<float> ExtremaPoints(this IEnumerable<float> values)
     {
         // Make sure we don't go into the weeds if we have an empty enumeration float is a value type so it can't be null
-        using var it = values.GetEnumerator();
-        // Unlike the double overload, NaN is not filtered up front, so a leading NaN becomes
-        // lastValue and every later difference is NaN.
+        using var it = values.Where(x => !float.IsNaN(x)).GetEnumerator();
+        // As in the double overload, NaN is filtered up front, so a leading NaN never becomes
+        // lastValue.
         if (!it.MoveNext()) yield break;
         var lastValue = it.Current;
         var priorDiffSign = 0;
@@ -81,7 +81,7 @@ public static class ExtremaPointsExtension
         while (it.MoveNext())
         {
             endValue = it.Current;
-            // NaN values after the first are skipped without moving the window, so 1, NaN, 2
+            // NaN values are skipped without moving the window, so 1, NaN, 2
             // compares 2 against 1.
             if (double.IsNaN(endValue)) continue;
             var diffsgn = System.Math.Sign(endValue - lastValue);

@@ -19,6 +19,7 @@ namespace RalteRo.Tests.Util
             Assert.Empty(new[] { double.NaN }.ExtremaPoints());
             Assert.Equal(new[] { 2.0 }, new[] { 2.0, 2, 2 }.ExtremaPoints());
             Assert.Equal(new[] { 2f }, new[] { 2f, 2, 2 }.ExtremaPoints());
+            Assert.Equal(new[] { 1f, 3 }, new[] { float.NaN, 1f, 3 }.ExtremaPoints());
             Assert.Empty(new float[0].ExtremaPoints());
             Assert.Equal(new[] { 2, -1 }, new[] { 1, 3, 2 }.ApplyFence((l, r) => r - l));
         }
