@@ -37,13 +37,14 @@ namespace RalteRo.Util.Linq
                 if(!ok) return false;
 
                 var result = predicate(enumerator.Current);
-                // Only the first element is tested; a non-matching first element gives false even
-                // if later ones match.
+                // Non-matching elements before the first match are skipped.
+                while (!result && enumerator.MoveNext()) result = predicate(enumerator.Current);
                 if (!result) return false;
 
-                var hasSecond = enumerator.MoveNext();
-                // Any second element gives false whether or not it matches, so at most two
-                // elements are read.
+                var hasSecond = false;
+                // A second matching element gives false, so reading stops there; non-matching
+                // ones are skipped.
+                while (!hasSecond && enumerator.MoveNext()) hasSecond = predicate(enumerator.Current);
                 if (hasSecond) return false;
             }
 

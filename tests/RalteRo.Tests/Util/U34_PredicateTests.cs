@@ -13,6 +13,7 @@ namespace RalteRo.Tests.Util
             Assert.True(new[] { "A" }.IsSingle("a", StringComparer.OrdinalIgnoreCase));
             Assert.False(new[] { "a", "a" }.IsSingle("a"));
             Assert.False(new[] { "b" }.IsSingle("a"));
+            Assert.True(new[] { "b", "a", "c" }.IsSingle("a"));
             Assert.False(new string[0].IsSingle("a"));
             Assert.False(((string[])null).IsSingle(x => true));
         }
