@@ -62,11 +62,8 @@ namespace RalteRo.Util.Linq
             Func<TSource1, TKey> key1Selector, Func<TSource2, TKey> key2Selector,
             Func<TSource1, TSource2, TResult> resultSelector)
         {
-            // Unmatched rights are detected by their left being default, so a real left element
-            // equal to default would have its rows counted twice.
-            var leftComparer = EqualityComparer<TSource1>.Default;
-            // The second pass keeps only rights with no left; the first pass already emitted every
-            // matched pair.
+            // The second pass keeps only rights whose key no left matches; the first pass already
+            // emitted every matched pair.
             return LeftOuterJoin(
                 source1,
                 source2,
@@ -75,10 +72,9 @@ namespace RalteRo.Util.Linq
                 resultSelector
                 )
                 .Concat( // each source2 that does not have a sourc1
-                    RightOuterJoin<TSource1, TSource2, TKey, (TSource1 left, TSource2 right)>(source1, source2,
-                        key1Selector, key2Selector, (left, right) => (left, right))
-                        .Where(item => leftComparer.Equals(item.left, default))
-                        .Select(item => resultSelector(item.left, item.right))
+                    source2.GroupJoin(source1, key2Selector, key1Selector, (right, lefts) => (lefts, right))
+                        .Where(item => !item.lefts.Any())
+                        .Select(item => resultSelector(default, item.right))
                 );
         }
     }

@@ -16,6 +16,7 @@ namespace RalteRo.Tests.Util
             Assert.Equal(new[] { "a1a2", "a1a3", "b1-" }, L.LeftOuterJoin(R, K, K, J));
             Assert.Equal(new[] { "a1a2", "a1a3", "-c2" }, L.RightOuterJoin(R, K, K, J));
             Assert.Equal(new[] { "a1a2", "a1a3", "b1-", "-c2" }, L.FullOuterJoin(R, K, K, J));
+            Assert.Equal(new[] { "0:0", "1:0" }, new[] { 0, 1 }.FullOuterJoin(new[] { 0 }, x => x, x => x, (l, r) => l + ":" + r));
         }
     }
 }
