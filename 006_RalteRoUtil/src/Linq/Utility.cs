@@ -238,7 +238,7 @@ namespace RalteRo.Util.Linq
 		{
 			using(var it = items.GetEnumerator())
 			{
-				var window = new List<T>(windowSize);
+				var window = new List<T>(System.Math.Max(windowSize, 0));
 				while(it.MoveNext())
 				{
 					window.Add(it.Current);
@@ -470,10 +470,9 @@ namespace RalteRo.Util.Linq
 			// Copying from the already-filled prefix means the number of copy calls grows with
 			// log2(count) instead of count.
 			for ( ; i <= count / 2; i *= 2 ) Array.Copy(array, index, array, index + i, i);
-			// The return value is the size of the doubled prefix before this last partial copy,
-			// not count. With count 10 it returns 8; with count 1 it returns 1.
+			// The last partial copy fills the rest; the return value is count, the items written.
 			if ( i < count ) Array.Copy(array, index, array, index + i, count - i);
-			return i;
+			return count;
 		}
 
 		/// <summary>
@@ -537,8 +536,8 @@ namespace RalteRo.Util.Linq
 			// resolved by the length calculation below.
 			if ( count == 0 ) return 0;
 			var typedList = list as T[];
-			// Arrays are handed to the doubling array Fill, which returns the prefix size rather
-			// than the number of items written.
+			// Arrays are handed to the doubling array Fill, which also returns the number of items
+			// written.
 			if ( typedList != null ) return typedList.Fill(content, index, count);
 			// Takes the length as the requested count, or all that remain from index, and clamps
 			// it at zero so an index past the end writes nothing.
@@ -1534,10 +1533,10 @@ namespace RalteRo.Util.Linq
 			var state = initialState;
 			while ( condition(state) )
 			{
-				// The state is advanced before the result is taken, so initialState itself never
-				// produces a result. The condition is tested on the state before it is advanced.
-				state = iterate(state);
+				// The result is taken before the state is advanced, so initialState produces the
+				// first result and only states passing the condition produce one.
 				yield return resultSelector(state);
+				state = iterate(state);
 			}
 		}
 

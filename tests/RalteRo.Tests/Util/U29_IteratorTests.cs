@@ -17,5 +17,11 @@ namespace RalteRo.Tests.Util
             Assert.False(it.HasNext);
             Assert.False(((IEnumerable<int>)new int[0]).GetEnumerator().AsIterator().HasNext);
         }
+
+        [Fact]
+        public void U29_Generate_StartsWithTheInitialStateAndStopsAtTheCondition()
+        {
+            Assert.Equal(new[] { 0, 1, 2 }, Utility.Generate(0, x => x < 3, x => x + 1, x => x));
+        }
     }
 }

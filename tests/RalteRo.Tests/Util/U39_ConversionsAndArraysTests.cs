@@ -30,7 +30,7 @@ namespace RalteRo.Tests.Util
         public void U39_Fill_SetsTheAskedRangeOf1DAnd2DArrays()
         {
             var a = new int[10];
-            a.Fill(7, 2, 5);
+            Assert.Equal(5, a.Fill(7, 2, 5));
             Assert.Equal(new[] { 0, 0, 7, 7, 7, 7, 7, 0, 0, 0 }, a);
             a.Fill(1);
             Assert.All(a, x => Assert.Equal(1, x));
