@@ -149,8 +149,8 @@ namespace RalteRo.Util.Linq
         public static IEnumerable<TSource> ReduceToFrontier<TSource>(
             this ILookup<TSource, TSource> outEdges, TSource origin, ISet<TSource> sources, IEqualityComparer<TSource> comparer)
         {
-            // This seen set uses the default comparer, not the comparer argument.
-            var seen = new HashSet<TSource>(new [] { origin});
+            // This seen set uses the comparer argument, so equivalent nodes are pruned too.
+            var seen = new HashSet<TSource>(new [] { origin}, comparer);
 
             // Splits the unseen direct successors of the given nodes into those in sources (true)
             // and the rest (false).

@@ -30,7 +30,7 @@ namespace RalteRo.Util.Linq {
 				It<TElement> min;
 				// The heap orders exhausted iterators last, so the loop ends once the smallest
 				// remaining iterator has no current item, i.e. every source is exhausted.
-				while((min = heap.DeleteMin()).HasCurrent) {
+				while(!heap.IsEmpty && (min = heap.DeleteMin()).HasCurrent) {
 
 					var ties = new LinkedList<It<TElement>>();
 					// Collects every other iterator whose current item compares equal to min;
