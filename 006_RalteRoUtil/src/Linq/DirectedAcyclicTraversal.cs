@@ -201,7 +201,7 @@ namespace RalteRo.Util.Linq
             var reduced = inSet.ToLookupMany(
                 x => x,
                 x => outEdges.ReduceToFrontier(x, inSet, comparer),
-                null);
+                comparer);
 
             var nodes = new HashSet<TSource>(inSet, comparer);
             // Sources that no other source reaches are the starting points; if every source is

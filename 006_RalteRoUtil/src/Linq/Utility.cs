@@ -1213,7 +1213,7 @@ namespace RalteRo.Util.Linq
 		/// <param name="elementSelector">The element selector.</param>
 		/// <param name="comparer">The comparer.</param>
 		/// <returns>ILookup&lt;TKey, TElement&gt;.</returns>
-		public static ILookup<TKey, TElement> ToLookupMany<TSource, TKey, TElement>(this IEnumerable<TSource> source, Func<TSource, TKey> keySelector, Func<TSource, IEnumerable<TElement>> elementSelector, EqualityComparer<TKey> comparer=null)
+		public static ILookup<TKey, TElement> ToLookupMany<TSource, TKey, TElement>(this IEnumerable<TSource> source, Func<TSource, TKey> keySelector, Func<TSource, IEnumerable<TElement>> elementSelector, IEqualityComparer<TKey> comparer=null)
 		{
 			comparer = comparer ?? EqualityComparer<TKey>.Default;
 			// Each source item adds one lookup entry per element from elementSelector. An item
@@ -1498,8 +1498,9 @@ namespace RalteRo.Util.Linq
 			try
 			{
 				// Any stops at the first source that cannot advance, so the sources after it are
-				// not advanced in that round. Output ends with the shortest source.
-				while(!its.Any(x=>!x.MoveNext()))
+				// not advanced in that round. Output ends with the shortest source, at once when
+				// there is no source.
+				while(its.Length > 0 && !its.Any(x=>!x.MoveNext()))
 				{
 					yield return
 						zipFunc(its.Select(
