@@ -19,11 +19,13 @@ namespace RalteRo.Tests.Util
                 var tasks = Enumerable.Range(0, 100).Select(_ => Task.Run(() => gate.Wait())).ToArray();
                 var added = monitor.Update()[1].Intersect(tasks).ToList();
                 Assert.NotEmpty(added);
-                Assert.Contains(added.Last(), monitor.Update()[0]);
-                Assert.Contains(monitor, d => d.Task == added.Last() && d.FirstSeen.Kind == System.DateTimeKind.Utc);
+                // A worker may dequeue some queued tasks between two updates; those still queued stay unchanged.
+                var kept = monitor.Update()[0].Intersect(added).ToList();
+                Assert.NotEmpty(kept);
+                Assert.Contains(monitor, d => d.Task == kept.Last() && d.FirstSeen.Kind == System.DateTimeKind.Utc);
                 gate.Set();
                 Task.WaitAll(tasks);
-                Assert.Subset(monitor.Update()[-1].ToHashSet(), added.ToHashSet());
+                Assert.Subset(monitor.Update()[-1].ToHashSet(), kept.ToHashSet());
                 Assert.DoesNotContain(monitor, d => tasks.Contains(d.Task));
             }
         }
