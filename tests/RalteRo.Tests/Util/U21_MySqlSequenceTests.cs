@@ -26,7 +26,7 @@ namespace RalteRo.Tests.Util
             {
                 conn.Open();
                 if (Convert.ToInt64(new MySqlCommand("SELECT COUNT(*) FROM information_schema.tables WHERE table_schema = DATABASE() AND table_name = 't_sequence'", conn).ExecuteScalar()) == 0)
-                    new MySqlCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "src", "MySql", "t_sequence.sql")), conn).ExecuteNonQuery();
+                    new MySqlCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MySql", "t_sequence.sql")), conn).ExecuteNonQuery();
                 foreach (var name in names)
                 {
                     var delete = new MySqlCommand("DELETE FROM t_sequence WHERE seq_id = @id", conn);
