@@ -24,7 +24,7 @@ namespace RalteRo.CardReader.Crt388
         }
 
         public static Crt310 Crt310 = Crt310.Default;
-        public static Crt388 Ctr388 = Crt388.Default;
+        public static Crt388 Crt388 = Crt388.Default;
 
         public abstract byte STX { get; }
         public abstract byte ETX { get; }
