@@ -39,8 +39,8 @@ namespace RalteRo.CardReader.Crt388
 							DtrEnable = true,
 							Handshake = Handshake.XOnXOff,
 							BaudRate = 9600,
-							ReadTimeout = (int)1000,
-							WriteTimeout = (int)1000,
+							ReadTimeout = 1000,
+							WriteTimeout = 1000,
 						};
 						p.Open();
 						deviceOrNull = new SerialPortDriver(p, owned: true);
