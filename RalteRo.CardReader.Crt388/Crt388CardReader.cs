@@ -57,7 +57,7 @@ namespace RalteRo.CardReader.Crt388
         {
             // The reply is not used; ExecuteAssert throws when the reader rejects the command, so
             // Initialize only completes for an accepted reply.
-            IDataPackage reply = await ExecuteAssert(C(0x2F, 0x33, 0x31), cancellationToken).ConfigureAwait(false);
+            await ExecuteAssert(C(0x2F, 0x33, 0x31), cancellationToken).ConfigureAwait(false);
         }
 
         
@@ -76,11 +76,9 @@ namespace RalteRo.CardReader.Crt388
 
         public override async Task<bool> EjectCard(CancellationToken cancellationToken = default)
         {
-            byte pm = _EjectCardPmFrontHolding;
-
             // Pm is fixed to the front-to-holding mode, so this method and Reload send the same
             // command.
-            IDataPackage req = Crt.C(_EjectCardCm, pm);
+            IDataPackage req = Crt.C(_EjectCardCm, _EjectCardPmFrontHolding);
             IDataPackage resp = await Execute(req, cancellationToken).ConfigureAwait(false);
             // A reply that echoes another command or mode answers some other request and counts as
             // a failure.
