@@ -7,7 +7,7 @@ namespace RalteRo.CardReader.Crt388
         public static bool IsAbNormalReturn(this IDataPackage p)
         {
             // A message type of 0x4E ('N') marks an abnormal reply.
-            return p.CmtPmtEmt == 0x4E;
+            return p.CmtPmtEmt == Crt310._N;
         }
 
         public static byte St0(this IDataPackage p)
