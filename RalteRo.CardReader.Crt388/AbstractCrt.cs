@@ -130,7 +130,7 @@ namespace RalteRo.CardReader.Crt388
             // checked, so the special case below decides.
             if (buf[ptr++] != ETX && count >= min_reply_length)
             {
-                return 1; // inalid ETX
+                return 1; // invalid ETX
             }
 
             // A reply one byte short, with pm '0', cm '1' and an ETX one byte earlier, is taken
