@@ -45,7 +45,7 @@ namespace RalteRo.CardReader.Crt388
             // selection asks for.
             foreach (int track in Enumerable.Range(1, 3))
             {
-                int used = TryParseReplyInner1(out TrackReading trackReading, mode, track, buffer);
+                int used = ParseTrackBlock(out TrackReading trackReading, mode, track, buffer);
                 yield return trackReading;
                 // Each track's block is cut off before the next track is parsed, so the track
                 // blocks must come in order.
@@ -53,7 +53,7 @@ namespace RalteRo.CardReader.Crt388
             }
         }
 
-        private static int TryParseReplyInner1(out TrackReading trackReading, TrackMode mode, int track, IList<byte> buffer)
+        private static int ParseTrackBlock(out TrackReading trackReading, TrackMode mode, int track, IList<byte> buffer)
         {
             if (buffer == null)
             {
