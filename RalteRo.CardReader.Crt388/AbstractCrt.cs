@@ -24,7 +24,7 @@ namespace RalteRo.CardReader.Crt388
         }
 
         public static Crt310 Crt310 = Crt310.Default;
-        public static Crt388 Ctr388 = Crt388.Default;
+        public static Crt388 Crt388 = Crt388.Default;
 
         public abstract byte STX { get; }
         public abstract byte ETX { get; }
@@ -130,7 +130,7 @@ namespace RalteRo.CardReader.Crt388
             // checked, so the special case below decides.
             if (buf[ptr++] != ETX && count >= min_reply_length)
             {
-                return 1; // inalid ETX
+                return 1; // invalid ETX
             }
 
             // A reply one byte short, with pm '0', cm '1' and an ETX one byte earlier, is taken
