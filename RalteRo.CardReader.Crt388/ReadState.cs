@@ -19,6 +19,6 @@ namespace RalteRo.CardReader.Crt388
         /// A track counts as read only with more than one payload byte; a failed track has a null
         /// Payload.
         /// </summary>
-        public bool Succes => Readings != null && Readings.Any(x => x.Payload != null && x.Payload.Count() > 1);
+        public bool Success => Readings != null && Readings.Any(x => x.Payload != null && x.Payload.Count() > 1);
     }
 }

@@ -111,7 +111,7 @@ namespace RalteRo.CardReader
         public event EventHandler<CardReadEventArgs> CardRead;
         public virtual void OnCardRead(IReadState readstate)
         {
-            Logger.Log(LogLevel.Debug).Message("Card reading: {0}", readstate).Property("readState", readstate).Property("readState.Success", readstate.Succes).Write();
+            Logger.Log(LogLevel.Debug).Message("Card reading: {0}", readstate).Property("readState", readstate).Property("readState.Success", readstate.Success).Write();
             CardRead?.Invoke(this, new CardReadEventArgs(readstate));
         }
 
@@ -173,13 +173,13 @@ namespace RalteRo.CardReader
                 }
 
                 readState = await cr.ReadTracks(TrackMode.Binary, TrackSelection.All,  cancellationToken).ConfigureAwait(false);
-                if (readState != null && readState.Succes )
+                if (readState != null && readState.Success )
                 {
                     break;
                 }
             } while (tries++ < maxTries);
 
-            if (readState == null || !readState.Succes)
+            if (readState == null || !readState.Success)
             {
                 return 0;
             }

@@ -7,7 +7,7 @@ namespace RalteRo.CardReader
     /// </summary>
     public interface IReadState
     {
-        bool Succes { get; }
+        bool Success { get; }
 
         IEnumerable<ITrackReading> Readings { get; }
         ITrackReading this[int track] { get; }

@@ -45,7 +45,7 @@ namespace RalteRo.Tests.CardReader
             reader.States.Enqueue(Cards.Card(5));
             var updates = 0;
             driver.AnalysisUpdated += (s, e) => updates++;
-            driver.CardRead += (s, e) => Assert.True(e.ReadState.Succes);
+            driver.CardRead += (s, e) => Assert.True(e.ReadState.Success);
 
             Assert.Equal(1, await driver.DoReadings(reader, null, CancellationToken.None));
             Assert.Equal(1, await driver.DoReadings(reader, null, CancellationToken.None));

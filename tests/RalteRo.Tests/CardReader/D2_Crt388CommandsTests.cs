@@ -24,7 +24,7 @@ namespace RalteRo.Tests.CardReader
             _device.Insert(null, track2, Cards.Bytes(40));
 
             var state = await reader.ReadTracks(TrackMode.Binary, TrackSelection.All);
-            Assert.True(state.Succes);
+            Assert.True(state.Success);
             Assert.Equal(new[] { 1, 2, 3 }, state.Readings.Select(r => r.Track));
             Assert.Null(state[1].Payload);
             Assert.Equal(track2, state[2].Payload);
@@ -45,7 +45,7 @@ namespace RalteRo.Tests.CardReader
             Assert.True(await reader.EjectCard());
             Assert.False(_device.CardIn);
             Assert.True(await reader.Reload(default));
-            Assert.False((await reader.ReadTracks(TrackMode.Binary, TrackSelection.All)).Succes);
+            Assert.False((await reader.ReadTracks(TrackMode.Binary, TrackSelection.All)).Success);
             _device.Fault = "10";
             Assert.False(await reader.EjectCard());
         }
