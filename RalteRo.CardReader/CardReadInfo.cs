@@ -60,7 +60,7 @@ namespace RalteRo.CardReader
                 return rslt;
             }
 
-            var payload_ = Track2Payloadparse(payload);
+            var payload_ = Track2PayloadParse(payload);
 
             // Picks the best candidate among the segments split at "<7": first those exactly 7
             // characters long, then those without parity errors ('_'), then the most frequent,
@@ -129,7 +129,7 @@ namespace RalteRo.CardReader
         /// </summary>
         private static readonly bool[] Separator = new int[] { 0, 0, 1, 1, 1, 1, 1, 1, 0, 0 }.Select(x => x != 0).ToArray();
 
-        static IEnumerable<T> Track2Payloadparse<T>(IEnumerable<byte> bytes, Func<byte, bool, int, T> selector)
+        static IEnumerable<T> Track2PayloadParse<T>(IEnumerable<byte> bytes, Func<byte, bool, int, T> selector)
         {
             // Each 5-bit group holds four data bits and a parity bit; shifting right by one,
             // reversing the bits and shifting right by four yields the 4-bit value.
@@ -147,11 +147,11 @@ namespace RalteRo.CardReader
             }).Select(b => selector(b.value, b.w.parityOk, idx++));
         }
 
-        private static string Track2Payloadparse(IEnumerable<byte> bytes)
+        private static string Track2PayloadParse(IEnumerable<byte> bytes)
         {
             // Groups with a parity error become '_', so they can be ranked and rejected by
             // ParseTrack2.
-            return new string(Track2Payloadparse(bytes, (b, ok, idx) => ok ? (char)('0' + b) : '_').ToArray());
+            return new string(Track2PayloadParse(bytes, (b, ok, idx) => ok ? (char)('0' + b) : '_').ToArray());
         }
 
         private void _parseTrack2(IEnumerable<byte> payload)
