@@ -127,10 +127,10 @@ namespace RalteRo.CardReader
 				.Where(r => IsLowCohesion(r, estHighCount, highSet)).ToHashSet();
 			// Readings matching neither group end up under the null key, so every reading sits in
 			// exactly one group.
-			var undefinedSetA = _readings.Where(x => !highSet.Contains(x)).Where(x => !lowSet.Contains(x)).ToHashSet();
+			var undefinedSet = _readings.Where(x => !highSet.Contains(x)).Where(x => !lowSet.Contains(x)).ToHashSet();
 			return highSet.Select(r => new { high = (bool?)true, r })
 			.Concat(lowSet.Select(r => new { high = (bool?)false, r }))
-			.Concat(undefinedSetA.Select(r => new { high = (bool?)null, r }))
+			.Concat(undefinedSet.Select(r => new { high = (bool?)null, r }))
 			.ToLookup(x => x.high, x => x.r);
 		}
 
