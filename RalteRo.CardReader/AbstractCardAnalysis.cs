@@ -80,7 +80,7 @@ namespace RalteRo.CardReader
 		{
 			// Needs a positive card id and the high flag, and more than the byte limit (default
 			// 20) of content.
-			if (r.CardReadInfo is { CardId: > 0, HighCohesion: true } ci)
+			if (r.CardReadInfo is { CardId: > 0, HighCohesion: true })
 			{
 				return r.Count > HighCohesionLowerBytesLimit();
 			}

@@ -122,11 +122,9 @@ namespace RalteRo.CardReader
 
         protected async Task ReportPending(IEnumerable<IReadState> readStates)
         {
-            int i = 0;
             foreach (var x in readStates)
             {
                 await CardAnalysis.Update(x).ConfigureAwait(false);
-                i++;
             }
         }
 
