@@ -110,10 +110,9 @@ namespace RalteRo.CardReader
 			// Middle half by length gets weight 0.01, outer quarters weight 1; with 8 readings,
 			// indices 2 to 6 are down-weighted.
 			var wts = sortByLen.Select((x, i) => new { weight = i >= cnt / 4 && i <= 3 * cnt / 4 ? .01 : 1d, value = x });
-			var ret = wts
+			return wts
 				.NanInfKnuthAgg(x => x.value.Count, x => x.weight)
 				.Mean();
-			return ret;
 		}
 
 		protected virtual ILookup<bool?, Reading> ResultsByHighCohesion()
@@ -145,10 +144,9 @@ namespace RalteRo.CardReader
 			var estCardLen = EstimateRealReading(sortedCoHighReadings);
 			var sortedCoLowReadings = resultsByHighCohesion[false].ToList();
 			var estPartialLength = EstimateRealReading(sortedCoLowReadings);
-			var r = EstimateLightning(_readings);
 			return new Result
 			{
-				LightningEstimate = r,
+				LightningEstimate = EstimateLightning(_readings),
 				CardId = CardId,
 				RawReadStates = _readings.Select(x => x.RawReadState).ToList()
 			};
