@@ -80,7 +80,7 @@ namespace RalteRo.CardReader
 		{
 			// Needs a positive card id and the high flag, and more than the byte limit (default
 			// 20) of content.
-			if (r.CardReadInfo is { CardId: > 0, HighCohesion: true } ci)
+			if (r.CardReadInfo is { CardId: > 0, HighCohesion: true })
 			{
 				return r.Count > HighCohesionLowerBytesLimit();
 			}
@@ -110,10 +110,9 @@ namespace RalteRo.CardReader
 			// Middle half by length gets weight 0.01, outer quarters weight 1; with 8 readings,
 			// indices 2 to 6 are down-weighted.
 			var wts = sortByLen.Select((x, i) => new { weight = i >= cnt / 4 && i <= 3 * cnt / 4 ? .01 : 1d, value = x });
-			var ret = wts
+			return wts
 				.NanInfKnuthAgg(x => x.value.Count, x => x.weight)
 				.Mean();
-			return ret;
 		}
 
 		protected virtual ILookup<bool?, Reading> ResultsByHighCohesion()
@@ -127,10 +126,10 @@ namespace RalteRo.CardReader
 				.Where(r => IsLowCohesion(r, estHighCount, highSet)).ToHashSet();
 			// Readings matching neither group end up under the null key, so every reading sits in
 			// exactly one group.
-			var undefinedSetA = _readings.Where(x => !highSet.Contains(x)).Where(x => !lowSet.Contains(x)).ToHashSet();
+			var undefinedSet = _readings.Where(x => !highSet.Contains(x)).Where(x => !lowSet.Contains(x)).ToHashSet();
 			return highSet.Select(r => new { high = (bool?)true, r })
 			.Concat(lowSet.Select(r => new { high = (bool?)false, r }))
-			.Concat(undefinedSetA.Select(r => new { high = (bool?)null, r }))
+			.Concat(undefinedSet.Select(r => new { high = (bool?)null, r }))
 			.ToLookup(x => x.high, x => x.r);
 		}
 
@@ -145,10 +144,9 @@ namespace RalteRo.CardReader
 			var estCardLen = EstimateRealReading(sortedCoHighReadings);
 			var sortedCoLowReadings = resultsByHighCohesion[false].ToList();
 			var estPartialLength = EstimateRealReading(sortedCoLowReadings);
-			var r = EstimateLightning(_readings);
 			return new Result
 			{
-				LightningEstimate = r,
+				LightningEstimate = EstimateLightning(_readings),
 				CardId = CardId,
 				RawReadStates = _readings.Select(x => x.RawReadState).ToList()
 			};
