@@ -173,7 +173,7 @@ namespace RalteRo.Util.Linq {
             // the Concat then emits the remaining state once at completion and clears it so
             // Generate stops.
             return source
-                .Scan(new q<bool,TResult>(false,default), acc)
+                .Scan(new ZipOrderedAccumulator<bool,TResult>(false,default), acc)
                 .Where(x => x.emit)
                 .Select(x => x.value)
                 .Concat(
@@ -184,7 +184,7 @@ namespace RalteRo.Util.Linq {
                     )
                 );
 
-            q<bool,TResult> acc(q<bool,TResult> acc, TSource item) {
+            ZipOrderedAccumulator<bool,TResult> acc(ZipOrderedAccumulator<bool,TResult> acc, TSource item) {
 
                 var key = projection(item);
 
@@ -206,7 +206,7 @@ namespace RalteRo.Util.Linq {
 
                 // The result is computed from last before the item is stored, so it reflects the
                 // state just before this item.
-                q<bool,TResult> result = new(
+                ZipOrderedAccumulator<bool,TResult> result = new(
                     emit,
                     emit switch {
                         false => default,
@@ -239,7 +239,7 @@ namespace RalteRo.Util.Linq {
             var last = new Dictionary<TProjection,TSource>(projectionComparer);
 
             return source
-				.Scan(new q<bool,TResult>(false,default), acc)
+				.Scan(new ZipOrderedAccumulator<bool,TResult>(false,default), acc)
 				.Where(x => x.emit)
 				.Select(x => x.value)
                 .Postfix(()
@@ -250,7 +250,7 @@ namespace RalteRo.Util.Linq {
                 )
             ;
 
-            q<bool,TResult> acc(q<bool,TResult> acc,TSource item) {
+            ZipOrderedAccumulator<bool,TResult> acc(ZipOrderedAccumulator<bool,TResult> acc,TSource item) {
 
                 var key = projection(item);
 
@@ -265,7 +265,7 @@ namespace RalteRo.Util.Linq {
 
                 // Unlike the observable form, the selector also receives the item that triggered
                 // the emit.
-                q<bool,TResult> result = new(
+                ZipOrderedAccumulator<bool,TResult> result = new(
                     emit,
                     emit switch {
                         false => default,

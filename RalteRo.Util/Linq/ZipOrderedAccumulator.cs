@@ -3,12 +3,12 @@ namespace RalteRo.Util.Linq {
 	/// <summary>
 	/// The accumulator of GroupZip and ZipOrdered: whether a result is emitted, and that result.
 	/// </summary>
-	public readonly struct q<A,B> {
+	public readonly struct ZipOrderedAccumulator<TEmit,TValue> {
 
-		public readonly A emit;
-		public readonly B value;
+		public readonly TEmit emit;
+		public readonly TValue value;
 
-		public q(A emit, B value) {
+		public ZipOrderedAccumulator(TEmit emit, TValue value) {
 			this.emit = emit;
 			this.value = value;
 		}
