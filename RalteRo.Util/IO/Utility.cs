@@ -369,7 +369,7 @@ namespace RalteRo.Util.IO
                 return _AlignedReadBytes(buffer, offset, count);
             }
             else
-                return _UalignedReadBytes(buffer, offset, count);
+                return _UnalignedReadBytes(buffer, offset, count);
         }
 
         public override long Seek(long offset, SeekOrigin origin)
@@ -437,7 +437,7 @@ namespace RalteRo.Util.IO
             return cnt;
         }
 
-        int _UalignedReadBytes(byte[] buffer, int offset, int count)
+        int _UnalignedReadBytes(byte[] buffer, int offset, int count)
         {
             if (count <= 0) return 0;
             var data = new byte[TypeLength];
