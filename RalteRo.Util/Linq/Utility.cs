@@ -704,8 +704,7 @@ namespace RalteRo.Util.Linq
 		public static TValue LookupOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dict, TKey key)
 		{
 			TValue value;
-			// ReSharper disable once UnusedVariable
-			var result = dict.TryGetValue(key, out value);
+			dict.TryGetValue(key, out value);
 			// TryGetValue sets value to default(TValue) when the key is missing, so a missing key
 			// and a stored default value look the same.
 			return value;

@@ -84,8 +84,7 @@ namespace RalteRo.Util.Linq {
 					yield break;
 
 				while(true) {
-					var xx = resultSelector(enum1.Current,enum2.Current);
-					yield return xx;
+					yield return resultSelector(enum1.Current,enum2.Current);
 					// The comparison is taken after the yield, on the same pair; the side with the
 					// smaller item advances, and both advance on a tie.
 					int c = comparer(enum1.Current,enum2.Current);
@@ -142,8 +141,7 @@ namespace RalteRo.Util.Linq {
 							yield break;
 						innerKey = innerKeySelector(enum2.Current);
 					} else {
-						var xx = resultSelector(enum1.Current, enum2.Current);
-						yield return xx;
+						yield return resultSelector(enum1.Current, enum2.Current);
 						//since same key, both will move to avoid repetition of results
 						if(!enum1.MoveNext() || !enum2.MoveNext())
 							yield break;
