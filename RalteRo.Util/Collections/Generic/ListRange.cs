@@ -22,10 +22,10 @@ namespace RalteRo.Util.Collections.Generic {
         public int IndexOf(T item) {
             // Pairs each element with its position in the view, so the returned index is
             // view-relative, not a parent index.
-            var zero = Enumerable.Select(this, (x, i) => new { x, i })
-                .FirstOrDefault(or => Comparer.Equals(or.x, item));
+            var match = Enumerable.Select(this, (x, i) => new { x, i })
+                .FirstOrDefault(pair => Comparer.Equals(pair.x, item));
 
-            return zero == null ? -1 : zero.i;
+            return match == null ? -1 : match.i;
         }
 
         public void Insert(int index, T item) {
