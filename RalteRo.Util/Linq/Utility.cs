@@ -1745,8 +1745,8 @@ namespace RalteRo.Util.Linq
 		{
 			// Interlocked keeps the counter right under concurrent calls. The message prints on
 			// the 1st, 10001st and later every 10000th call.
-			var tid = Interlocked.Increment(ref _debugListsApplied);
-			if ( tid % 10000 == 1 ) Console.WriteLine("Debug evaluation of lists used (sofar: {0})", tid);
+			var applied = Interlocked.Increment(ref _debugListsApplied);
+			if ( applied % 10000 == 1 ) Console.WriteLine("Debug evaluation of lists used (sofar: {0})", applied);
 			return sources.ToList();
 		}
 		/// <summary>
