@@ -704,8 +704,7 @@ namespace RalteRo.Util.Linq
 		public static TValue LookupOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dict, TKey key)
 		{
 			TValue value;
-			// ReSharper disable once UnusedVariable
-			var result = dict.TryGetValue(key, out value);
+			dict.TryGetValue(key, out value);
 			// TryGetValue sets value to default(TValue) when the key is missing, so a missing key
 			// and a stored default value look the same.
 			return value;
@@ -1746,8 +1745,8 @@ namespace RalteRo.Util.Linq
 		{
 			// Interlocked keeps the counter right under concurrent calls. The message prints on
 			// the 1st, 10001st and later every 10000th call.
-			var tid = Interlocked.Increment(ref _debugListsApplied);
-			if ( tid % 10000 == 1 ) Console.WriteLine("Debug evaluation of lists used (sofar: {0})", tid);
+			var applied = Interlocked.Increment(ref _debugListsApplied);
+			if ( applied % 10000 == 1 ) Console.WriteLine("Debug evaluation of lists used (sofar: {0})", applied);
 			return sources.ToList();
 		}
 		/// <summary>

@@ -84,8 +84,7 @@ namespace RalteRo.Util.Linq {
 					yield break;
 
 				while(true) {
-					var xx = resultSelector(enum1.Current,enum2.Current);
-					yield return xx;
+					yield return resultSelector(enum1.Current,enum2.Current);
 					// The comparison is taken after the yield, on the same pair; the side with the
 					// smaller item advances, and both advance on a tie.
 					int c = comparer(enum1.Current,enum2.Current);
@@ -142,8 +141,7 @@ namespace RalteRo.Util.Linq {
 							yield break;
 						innerKey = innerKeySelector(enum2.Current);
 					} else {
-						var xx = resultSelector(enum1.Current, enum2.Current);
-						yield return xx;
+						yield return resultSelector(enum1.Current, enum2.Current);
 						//since same key, both will move to avoid repetition of results
 						if(!enum1.MoveNext() || !enum2.MoveNext())
 							yield break;
@@ -173,7 +171,7 @@ namespace RalteRo.Util.Linq {
             // the Concat then emits the remaining state once at completion and clears it so
             // Generate stops.
             return source
-                .Scan(new q<bool,TResult>(false,default), acc)
+                .Scan(new ZipOrderedAccumulator<bool,TResult>(false,default), acc)
                 .Where(x => x.emit)
                 .Select(x => x.value)
                 .Concat(
@@ -184,7 +182,7 @@ namespace RalteRo.Util.Linq {
                     )
                 );
 
-            q<bool,TResult> acc(q<bool,TResult> acc, TSource item) {
+            ZipOrderedAccumulator<bool,TResult> acc(ZipOrderedAccumulator<bool,TResult> acc, TSource item) {
 
                 var key = projection(item);
 
@@ -206,7 +204,7 @@ namespace RalteRo.Util.Linq {
 
                 // The result is computed from last before the item is stored, so it reflects the
                 // state just before this item.
-                q<bool,TResult> result = new(
+                ZipOrderedAccumulator<bool,TResult> result = new(
                     emit,
                     emit switch {
                         false => default,
@@ -239,7 +237,7 @@ namespace RalteRo.Util.Linq {
             var last = new Dictionary<TProjection,TSource>(projectionComparer);
 
             return source
-				.Scan(new q<bool,TResult>(false,default), acc)
+				.Scan(new ZipOrderedAccumulator<bool,TResult>(false,default), acc)
 				.Where(x => x.emit)
 				.Select(x => x.value)
                 .Postfix(()
@@ -250,7 +248,7 @@ namespace RalteRo.Util.Linq {
                 )
             ;
 
-            q<bool,TResult> acc(q<bool,TResult> acc,TSource item) {
+            ZipOrderedAccumulator<bool,TResult> acc(ZipOrderedAccumulator<bool,TResult> acc,TSource item) {
 
                 var key = projection(item);
 
@@ -265,7 +263,7 @@ namespace RalteRo.Util.Linq {
 
                 // Unlike the observable form, the selector also receives the item that triggered
                 // the emit.
-                q<bool,TResult> result = new(
+                ZipOrderedAccumulator<bool,TResult> result = new(
                     emit,
                     emit switch {
                         false => default,
