@@ -9,7 +9,7 @@ namespace RalteRo.LightningRegistration
     /// </summary>
     static class Messenger
     {
-        static Dictionary<Type, Func<object, bool>> subcribtions =
+        static Dictionary<Type, Func<object, bool>> subscriptions =
                 new Dictionary<Type, Func<object, bool>>();
 
         /**
@@ -19,12 +19,12 @@ namespace RalteRo.LightningRegistration
         public static void Subscribe(Type objectType, Func<object, bool> action)
         {
             // Dictionary.Add throws ArgumentException if the type is already subscribed.
-            subcribtions.Add(objectType, action);
+            subscriptions.Add(objectType, action);
         }
 
         public static void Subscribe<T> (Func<T, bool> action)
         {
-            subcribtions.Add(typeof(T), (object o) => action((T)o));
+            subscriptions.Add(typeof(T), (object o) => action((T)o));
         }
 
         /**
@@ -52,7 +52,7 @@ namespace RalteRo.LightningRegistration
         {
             Func<object, bool> action;
             foreach (var type in _lookupTypes(t))
-                if (subcribtions.TryGetValue(type, out action))
+                if (subscriptions.TryGetValue(type, out action))
                     return action;
             return null;
         }
