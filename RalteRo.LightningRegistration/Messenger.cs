@@ -63,7 +63,6 @@ namespace RalteRo.LightningRegistration
          */
         public static bool Publish(object o)
         {
-            var t = o.GetType();
             // Throws NullReferenceException on a null message.
             var action = _lookup(o.GetType());
             if (action == null)
