@@ -33,7 +33,7 @@ namespace RalteRo.LightningRegistration
         /// The setter re-filters right away only once Activate has created ReportView; before that
         /// it just stores the text.
         /// </summary>
-        public string SearchField { get { return _searchField; } set { _searchField = value; if (ReportView != null) { PrepeareSearch();  ReportView.Refresh(); } } }
+        public string SearchField { get { return _searchField; } set { _searchField = value; if (ReportView != null) { PrepareSearch();  ReportView.Refresh(); } } }
         public PageViewModelBase CurrentView { get; set; }
         public List<System.Windows.Controls.Button> PageButtons { get; set; }
         
@@ -115,7 +115,7 @@ namespace RalteRo.LightningRegistration
         /// "column=text" searches one property whose name contains the text left of '=',
         /// title-cased; with no '=', every column is searched.
         /// </summary>
-        private void PrepeareSearch()
+        private void PrepareSearch()
         {
             SearchText = SearchField;
 
@@ -220,7 +220,7 @@ namespace RalteRo.LightningRegistration
                     parameter =>
                         {
                             SearchField = parameter == null ? SearchField : parameter.ToString();
-                            PrepeareSearch();
+                            PrepareSearch();
                             ReportView.Refresh();
                         });
             }
