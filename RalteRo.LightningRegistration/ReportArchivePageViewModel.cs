@@ -77,7 +77,6 @@ namespace RalteRo.LightningRegistration
                     ReportLines = new List<ReportLine>();
                     foreach (Reports report in reports)
                     {
-                        var test = report.Ampere;
                         ReportLines.Add(
                             new ReportLine(
                                 report.Id,
