@@ -366,9 +366,9 @@ namespace RalteRo.LightningRegistration
 
                 var pdfEntry = archive.CreateEntry(GenerateFileName(Configuration.Locals("ReportFileNamePrefix"), report, "pdf"));
                 // An entry with no content is still written if PdfFile is empty or missing.
-                using (var writer = new MemoryStream(report.PdfFile ?? new byte[0]))
+                using (var pdfStream = new MemoryStream(report.PdfFile ?? new byte[0]))
                 {
-                    writer.CopyTo(pdfEntry.Open());
+                    pdfStream.CopyTo(pdfEntry.Open());
                 }
             }
         }
