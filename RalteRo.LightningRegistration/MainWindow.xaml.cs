@@ -17,7 +17,6 @@ namespace RalteRo.LightningRegistration
             Version v = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             string m = v.ToString();
             bool dirty = false;
-            var x = (v.Minor % 2);
             string info = String.Format("{0} {1}", dirty ? "DEBUG" : "", m);
             MetaBlock.Visibility = Visibility.Visible;
             MetaBlock.Text = info;
