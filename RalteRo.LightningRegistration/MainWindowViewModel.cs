@@ -195,7 +195,7 @@ Press Control-C to copy the entire content to clipboard.
             {
                 using (var context = new ReportArchiveContext())
                 {
-                    var ampere = context.Reports
+                    context.Reports
                         .Select(r => r.Ampere == null).ToList();
                 }
             }
