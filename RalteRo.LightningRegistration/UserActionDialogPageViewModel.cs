@@ -36,7 +36,6 @@ namespace RalteRo.LightningRegistration
             Messenger.Subscribe(typeof(UserActionDialog), dialog =>
             {
                 UserActionDialog d = dialog as UserActionDialog;
-                List<string> bt = d.ButtonTexts;
                 DialogText = d.DialogText.ToString();
                 Bounce = d.Bounce;
                 // The first result is the default, so an empty result list throws here before the
@@ -44,7 +43,7 @@ namespace RalteRo.LightningRegistration
                 Result = d.ResultEnums[0];
                 try
                 {
-                    foreach (var t in bt)
+                    foreach (var t in d.ButtonTexts)
                         ButtonTexts.Add(t);
                     ResultEnums.Clear();
                     foreach (var t in d.ResultEnums)
