@@ -13,15 +13,15 @@ namespace RalteRo.LightningReader
 
         public async Task Run()
         {
-            // Run completes once task reaches its first await, since an async void method cannot
+            // Run completes once EmitReadings reaches its first await, since an async void method cannot
             // be awaited; the loop never ends.
             await Task.Run(() => 
             {
-                task();
+                EmitReadings();
             }).ConfigureAwait(false);
         }
 
-        private async void task()
+        private async void EmitReadings()
         {
             new CardData();
             // The side value alternates 0 and 1 from a random start, so each pair covers both
