@@ -29,15 +29,15 @@ namespace RalteRo.LightningReader
             var random = new System.Random();
             while (true)
             {
-                var badCard = random.Next() % 2;
+                var side = random.Next() % 2;
                 for (int i = 0; i < 2; i++)
                 {
                     // OnNext runs subscribers on this loop's thread.
-                    cardDataSubject.OnNext(new CardData { data = new byte[] { (byte) badCard } });
+                    cardDataSubject.OnNext(new CardData { data = new byte[] { (byte) side } });
                     // Readings are 500 ms apart, with another 500 ms pause between pairs, so a
                     // pair spans about 1.5 s.
                     await Task.Delay(TimeSpan.FromMilliseconds(500)).ConfigureAwait(false);
-                    badCard = (badCard + 1) % 2;
+                    side = (side + 1) % 2;
                 }
                 await Task.Delay(TimeSpan.FromMilliseconds(500)).ConfigureAwait(false);
             }
