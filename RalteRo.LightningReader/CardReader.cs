@@ -23,7 +23,6 @@ namespace RalteRo.LightningReader
 
         private async void EmitReadings()
         {
-            new CardData();
             // The side value alternates 0 and 1 from a random start, so each pair covers both
             // sides.
             var random = new System.Random();
