@@ -37,13 +37,13 @@ namespace RalteRo.LightningReader
             // Side 1
             if (bytes[0] == 0 && Progress.HasFlag(AnalysisProgress.NeedSide1))
             {
-                Progress -= 1;
+                Progress -= AnalysisProgress.NeedSide1;
             }
 
             // Side 2
             if (bytes[0] == 1 && Progress.HasFlag(AnalysisProgress.NeedSide2))
             {
-                Progress -= 2;
+                Progress -= AnalysisProgress.NeedSide2;
             }
         }
     }
