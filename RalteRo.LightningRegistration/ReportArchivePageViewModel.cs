@@ -33,7 +33,7 @@ namespace RalteRo.LightningRegistration
         /// The setter re-filters right away only once Activate has created ReportView; before that
         /// it just stores the text.
         /// </summary>
-        public string SearchField { get { return _searchField; } set { _searchField = value; if (ReportView != null) { PrepeareSearch();  ReportView.Refresh(); } } }
+        public string SearchField { get { return _searchField; } set { _searchField = value; if (ReportView != null) { PrepareSearch();  ReportView.Refresh(); } } }
         public PageViewModelBase CurrentView { get; set; }
         public List<System.Windows.Controls.Button> PageButtons { get; set; }
         
@@ -77,7 +77,6 @@ namespace RalteRo.LightningRegistration
                     ReportLines = new List<ReportLine>();
                     foreach (Reports report in reports)
                     {
-                        var test = report.Ampere;
                         ReportLines.Add(
                             new ReportLine(
                                 report.Id,
@@ -115,7 +114,7 @@ namespace RalteRo.LightningRegistration
         /// "column=text" searches one property whose name contains the text left of '=',
         /// title-cased; with no '=', every column is searched.
         /// </summary>
-        private void PrepeareSearch()
+        private void PrepareSearch()
         {
             SearchText = SearchField;
 
@@ -220,7 +219,7 @@ namespace RalteRo.LightningRegistration
                     parameter =>
                         {
                             SearchField = parameter == null ? SearchField : parameter.ToString();
-                            PrepeareSearch();
+                            PrepareSearch();
                             ReportView.Refresh();
                         });
             }
@@ -367,9 +366,9 @@ namespace RalteRo.LightningRegistration
 
                 var pdfEntry = archive.CreateEntry(GenerateFileName(Configuration.Locals("ReportFileNamePrefix"), report, "pdf"));
                 // An entry with no content is still written if PdfFile is empty or missing.
-                using (var writer = new MemoryStream(report.PdfFile ?? new byte[0]))
+                using (var pdfStream = new MemoryStream(report.PdfFile ?? new byte[0]))
                 {
-                    writer.CopyTo(pdfEntry.Open());
+                    pdfStream.CopyTo(pdfEntry.Open());
                 }
             }
         }
