@@ -13,8 +13,8 @@ namespace RalteRo.LightningReader
 
         public async Task Run()
         {
-            // Run completes once EmitReadings reaches its first await, since an async void method cannot
-            // be awaited; the loop never ends.
+            // Run completes once EmitReadings reaches its first await, since an async void method
+            // cannot be awaited; the loop never ends.
             await Task.Run(() => 
             {
                 EmitReadings();
