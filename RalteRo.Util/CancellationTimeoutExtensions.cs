@@ -68,9 +68,9 @@ namespace RalteRo.Util
             }
         }
 
-        class TimeoutCancllationTokenSource : CancellationTokenSource, ICancellationTokenSource
+        class TimeoutCancellationTokenSource : CancellationTokenSource, ICancellationTokenSource
         {
-            public TimeoutCancllationTokenSource(TimeSpan delay) : base(delay)
+            public TimeoutCancellationTokenSource(TimeSpan delay) : base(delay)
             {
             }
             CancellationToken ICancellationTokenSource.Token()
@@ -92,7 +92,7 @@ namespace RalteRo.Util
                 // A token that can never be cancelled needs no link, so one timed source is
                 // enough.
                 if (!cancellationToken.CanBeCanceled) {
-                    return new TimeoutCancllationTokenSource(timeSpan);
+                    return new TimeoutCancellationTokenSource(timeSpan);
                 }
                 return new SourceOwnedTokenSource(timeSpan, cancellationToken);
             }            
