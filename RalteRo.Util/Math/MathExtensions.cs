@@ -76,10 +76,10 @@ namespace RalteRo.Util.Math
 
         /// <summary>
         /// Weighted running mean over value and weight selectors; how invalid values and weights
-        /// are treated is left to NanINfWeightedKnuthMean.
+        /// are treated is left to NanInfWeightedKnuthMean.
         /// </summary>
-        public static NanINfWeightedKnuthMean NanInfKnuthAgg<TSource>(this IEnumerable<TSource> source, Func<TSource, double> value, Func<TSource, double> weight) =>
-            source.Aggregate(new NanINfWeightedKnuthMean(), (agg, next) => agg.Next(value(next), weight(next)), agg => agg);
+        public static NanInfWeightedKnuthMean NanInfKnuthAgg<TSource>(this IEnumerable<TSource> source, Func<TSource, double> value, Func<TSource, double> weight) =>
+            source.Aggregate(new NanInfWeightedKnuthMean(), (agg, next) => agg.Next(value(next), weight(next)), agg => agg);
 
         /// <summary> First not invalid values </summary>
         public static float NanInfFirst(this IEnumerable<float> floats) => floats.FirstOrDefault(x => !x.IsNanOrInf(), float.NaN);

@@ -65,13 +65,13 @@ namespace RalteRo.Util.Math
     /// <summary>
     /// https://en.wikipedia.org/wiki/Algorithms_for_calculating_variance#Welford.27s_online_algorithm
     /// </summary>
-    public struct NanINfWeightedKnuthMean
+    public struct NanInfWeightedKnuthMean
     {
         private NanInfSumKahan sumweight;
         private double mean;
         private long n;
 
-        public  NanINfWeightedKnuthMean Next(double x, double weight)
+        public  NanInfWeightedKnuthMean Next(double x, double weight)
         {
             // Only x is screened; a NaN or infinite weight still enters the weight sum.
             if (x.IsNanOrInf()) return this;
@@ -83,7 +83,7 @@ namespace RalteRo.Util.Math
             // zero this divides by zero.
             var delta = (x - mean) * weight / sumweightPrime.Final();
             double meanPrime = mean + delta;
-            return new NanINfWeightedKnuthMean {n = nPrime, mean = meanPrime, sumweight = sumweightPrime };
+            return new NanInfWeightedKnuthMean {n = nPrime, mean = meanPrime, sumweight = sumweightPrime };
         }
 
         public double Mean()

@@ -45,7 +45,7 @@ namespace RalteRo.Tests.Util
             Assert.Equal(0, new[] { 5.0 }.NanInfKnuthVariance(x => x).SampleVariance);
             var v = new[] { 2.0, double.NaN, 4.0 }.NanInfKnuthVariance(x => x);
             Assert.Equal((2L, 3.0, 1.0, 2.0), (v.Count, v.Mean, v.PopulationVariance, v.SampleVariance));
-            var m = new NanINfKnuthMean().Next(2).Next(double.NaN).Next(4);
+            var m = new NanInfKnuthMean().Next(2).Next(double.NaN).Next(4);
             Assert.Equal((2L, 3.0), (m.Count(), m.Mean()));
         }
 
