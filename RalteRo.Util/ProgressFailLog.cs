@@ -42,7 +42,7 @@ namespace RalteRo.Util
             var elapsed = _stopwatch.Elapsed;
             var message = elapsed > maxDuration
                 ? (IProgressLogBuilder) new ProgressLogBuilder(this, elapsed)
-                : ProgessLogBuilderNoLog.Default;
+                : ProgressLogBuilderNoLog.Default;
             _stopwatch.Restart();
             return message;
         }
@@ -79,9 +79,9 @@ namespace RalteRo.Util
     /// <summary>
     /// Does nothing for every call, so callers can chain Message and Write unconditionally.
     /// </summary>
-    public class ProgessLogBuilderNoLog : IProgressLogBuilder
+    public class ProgressLogBuilderNoLog : IProgressLogBuilder
     {
-        public static readonly IProgressLogBuilder Default = new ProgessLogBuilderNoLog();
+        public static readonly IProgressLogBuilder Default = new ProgressLogBuilderNoLog();
         
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public IProgressLogBuilder Message(string format, params object[] args)
@@ -97,7 +97,7 @@ namespace RalteRo.Util
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public IProgressLogBuilder Lapse(TimeSpan maxDuration)
-            => ProgessLogBuilderNoLog.Default;
+            => ProgressLogBuilderNoLog.Default;
     }
 
     public static class ProgressFailLogExtensions
