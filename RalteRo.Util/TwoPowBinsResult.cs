@@ -24,7 +24,7 @@ namespace RalteRo.Util
         }
 
         public static TwoPowBinSemantics
-            TwoPoBinSemanticsDefault = TwoPowBinSemantics.Qualavel;
+            TwoPowBinSemanticsDefault = TwoPowBinSemantics.Qualavel;
     }
 
     public struct TwoPowBinsInterpretation

@@ -73,7 +73,7 @@ namespace RalteRo.Util
                 return default(TwoPowBinsResult);
             if(binCount == 0)
                 binCount = DefaultBinCount;
-            var usedSemantics = binSemantics ?? TwoPowBinsResult.TwoPoBinSemanticsDefault;
+            var usedSemantics = binSemantics ?? TwoPowBinsResult.TwoPowBinSemanticsDefault;
             var min = forceMin ?? items.Select(selector).NanInfMin();
             var max = forceMax ?? items.Select(selector).NanInfMax();
             var range = max - min;
