@@ -131,7 +131,7 @@ namespace RalteRo.Util
         public static IEnumerable<TimeFrame> Frames(this IEnumerable<DateTime> timeStamps)
         {
             // Touching or overlapping consecutive frames are merged.
-            return _frames(timeStamps).JoinAdjecant();
+            return _frames(timeStamps).JoinAdjacent();
         }
 
         public static IEnumerable<TimeFrame> Invert(this IEnumerable<TimeFrame> frames)
@@ -144,7 +144,7 @@ namespace RalteRo.Util
                 .Frames();
         }
 
-        public static IEnumerable<TimeFrame> JoinAdjecant(this IEnumerable<TimeFrame> frames)
+        public static IEnumerable<TimeFrame> JoinAdjacent(this IEnumerable<TimeFrame> frames)
         {
             using var it = frames.GetEnumerator();
             bool first = true;

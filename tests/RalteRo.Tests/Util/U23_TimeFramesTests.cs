@@ -79,8 +79,8 @@ namespace RalteRo.Tests.Util
             Assert.True(F(1, 3).Overlaps(F(2, 4)));
             Assert.True(F(1, 2).Contains(H(1)) && !F(1, 2).Contains(H(2)));
             Assert.True(F(1, 5).Contains(F(2, 5)));
-            Assert.Equal(new[] { F(1, 10), F(11, 12) }, new[] { F(1, 3), F(3, 10), F(2, 5), F(11, 12) }.JoinAdjecant());
-            Assert.Empty(new TimeFrame[0].JoinAdjecant());
+            Assert.Equal(new[] { F(1, 10), F(11, 12) }, new[] { F(1, 3), F(3, 10), F(2, 5), F(11, 12) }.JoinAdjacent());
+            Assert.Empty(new TimeFrame[0].JoinAdjacent());
         }
 
         [Fact]
