@@ -345,12 +345,10 @@ namespace RalteRo.Util
                             var nxt = it.Current;
                             // Bits pushed above bit 7 are cut by the byte cast; the top
                             // bitSetIndex bits of nxt fill the low end.
-                            byte byt = (byte)((current << bitSetIndex) | (nxt >> (8 - bitSetIndex)));
-                            yield return byt;
+                            yield return (byte)((current << bitSetIndex) | (nxt >> (8 - bitSetIndex)));
                             current = nxt;
                         }
-                        var last = (byte)(current << bitSetIndex);
-                        yield return last;
+                        yield return (byte)(current << bitSetIndex);
                     }
                 }
             }

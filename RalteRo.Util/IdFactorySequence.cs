@@ -44,8 +44,7 @@ namespace RalteRo.Util
         public Task<long> Next(CancellationToken cancellationToken = default(CancellationToken))
         {
             cancellationToken.ThrowIfCancellationRequested();
-            var id = IdFactory.NextId();
-            return Task.FromResult(id);
+            return Task.FromResult(IdFactory.NextId());
         }
     }
 

@@ -41,7 +41,7 @@ namespace RalteRo.Util
             // it was logged.
             var elapsed = _stopwatch.Elapsed;
             var message = elapsed > maxDuration
-                ? (IProgressLogBuilder) new ProgressLogBuilder(this, elapsed)
+                ? new ProgressLogBuilder(this, elapsed)
                 : ProgressLogBuilderNoLog.Default;
             _stopwatch.Restart();
             return message;

@@ -121,8 +121,7 @@ namespace RalteRo.Util
                     var v = selector(x);
                     // NaN and infinite values get -1 and are dropped by the filter below, as are
                     // values outside a forced min or max.
-                    var r = MathExtensions.IsNanOrInf(v) ? -1 : (int)(index(v) - minIdx);
-                    return r;
+                    return MathExtensions.IsNanOrInf(v) ? -1 : (int)(index(v) - minIdx);
                 }, 
                     (bin, xs) => new {bin, cnt = xs.Sum(count)})
                 .Where(x => x.bin >= 0 && x.bin < binCount);
