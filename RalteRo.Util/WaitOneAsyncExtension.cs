@@ -18,7 +18,7 @@ namespace RalteRo.Util
             var tcs = new TaskCompletionSource<bool>();
             // Infinite timeout and executeOnlyOnce true, so the callback fires just once.
             var rwh = ThreadPool.RegisterWaitForSingleObject(waitHandle,
-                delegate { tcs.TrySetResult(true); }, null, -1, true);
+                delegate { tcs.TrySetResult(true); }, null, Timeout.Infinite, true);
             var t = tcs.Task;
             t.ContinueWith(_ => rwh.Unregister(null));
             return t;
